@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using AlriRo.TelmeZa;
 using AlriRo.TelmeZa.Tables;
 using AlriRo.API;
-using AlriRo.AppInfo.AppC.core;
+using AlriRo.AppInfo;
 using AlriRo.PeristentLayer;
 
 namespace AlriRo
@@ -49,7 +49,7 @@ namespace AlriRo
             Tenant updatedT = null;
             try
             {
-                updatedT = await ANAPI.FetchTenantAsync(CurrentAppInfo.AppId, tenant.Id);
+                updatedT = await ANAPI.FetchTenantAsync(AppC.core.CurrentAppInfo.AppId, tenant.Id);
             }
             catch (Exception e)
             {
@@ -102,7 +102,7 @@ namespace AlriRo
 
             // Unlike UpdateCurrentTenant, a failed fetch here is not caught and reaches the
             // caller.
-            var tenant = await ANAPI.FetchTenantAsync(CurrentAppInfo.AppId, id);
+            var tenant = await ANAPI.FetchTenantAsync(AppC.core.CurrentAppInfo.AppId, id);
             if(tenant == null)
                 return;
 

@@ -2,6 +2,7 @@ using System;
 using Android.Gms.Analytics;
 using System.Collections.Generic;
 using AlriRo;
+using AppInfo = AlriRo.AppInfo;
 using System.Runtime.CompilerServices;
 using System.Diagnostics;
 using Android.App;

@@ -10,23 +10,18 @@ using Android.Webkit;
 using Android.Widget;
 using AndroidX.AppCompat.App;
 using Sybebex.Activities;
-using Sybebex.Helpers;
 using Sybebex.Push;
 using RalreRex;
 using Sybebex.WebViewClients;
 using AlriRo;
 using AlriRo.AppInfo;
 using AlriRo.PeristentLayer;
-using AlriRo.UI.C;
 using RalreRex.WebChromeClients;
 using Java.IO;
 using Newtonsoft.Json;
 using Plugin.Badge;
-using Signin.Services;
-using Android.App.Job;
 using System.Net.Http;
 using static Android.Views.Animations.Animation;
-using static Android.Views.ViewTreeObserver;
 using Android.Views.Animations;
 using Android.Views;
 
@@ -160,7 +155,7 @@ namespace Sybebex
 					navigatePushUrl(pd.Url);
 
 				else
-					showPush();
+					this.showPush();
 			}
 		}
 

@@ -2,7 +2,6 @@ using System;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
-using AlriRo.TelmeZa.DTO;
 using AlriRo.TelmeZa.Tables;
 using AlriRo.AppInfo;
 using AlriRo.PeristentLayer;

@@ -1,4 +1,4 @@
-using SybeBex;
+using Sybebex;
 namespace AlriRo.AppInfo
 {
     static class AppC

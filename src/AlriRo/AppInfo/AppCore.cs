@@ -2,14 +2,12 @@ using System;
 using AlriRo.API;
 using AlriRo.TelmeZa.Tables;
 using Android.OS;
-using Java.Security;
 using System.IO;
 using System.Xml.Serialization;
 using System.Xml;
 using System.Linq;
 using System.Net.Http;
 using Newtonsoft.Json;
-using AlriRo.WP.VPortal.lib;
 
 namespace AlriRo.AppInfo
 {

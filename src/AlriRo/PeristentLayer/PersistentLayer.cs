@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using Android.App;
 using Android.Content;
-using Android.Database.Sqlite;
-using Android.Preferences;
 using AlriRo.TelmeZa;
 
 namespace AlriRo.PeristentLayer

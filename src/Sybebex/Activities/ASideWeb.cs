@@ -3,7 +3,7 @@ using Android.OS;
 using AndroidX.AppCompat.App;
 using Android.Webkit;
 using Android.Widget;
-using Sybebex_Droid.WebChromeClients;
+using RalreRex.WebChromeClients;
 using AlriRo.AppInfo;
 using AndroidX.SwipeRefreshLayout.Widget;
 using Android.Graphics;

@@ -11,7 +11,7 @@ using AlriRo.TelmeZa.Tables;
 using AlriRo.AppInfo;
 using AlriRo.PeristentLayer;
 using AndroidX.SwipeRefreshLayout.Widget;
-using Sybebex_Droid.WebChromeClients;
+using RalreRex.WebChromeClients;
 using System.Collections.Generic;
 using System.Linq;
 using Android;

@@ -140,6 +140,7 @@ namespace Sybebex.Activities
                         await stream.CopyToAsync(dest);
                 }
 
+                downloader.MoveToLiveIfNotExist(tempDir);
                 tempDir.Delete(true);
 
                 RunOnUiThread(() => progressText.Text = GetString(Resource.String.promptForUpgrade));
@@ -178,8 +179,8 @@ namespace Sybebex.Activities
                 if (!skipLoadingASide || hasUpdates)
                 {
                     var activityType = AppC.tenUtil.CurrentTenant == null || AppC.core.CurrentAppInfo.EnableTenantIonic
-                        ? typeof(Activities.MainActivity)
-                        : typeof(Activities.BSideWeb);
+                        ? typeof(MainActivity)
+                        : typeof(BSideWeb);
 
 
                     var type = activityType.Name;
@@ -194,10 +195,10 @@ namespace Sybebex.Activities
                     {
                         this.StartActivity(next);
 
-                        if (activityType == typeof(Activities.MainActivity) &&
+                        if (activityType == typeof(MainActivity) &&
                             !string.IsNullOrWhiteSpace(customUrl))
                         {
-                            var intent = new Android.Content.Intent(this, typeof(Activities.ASideWeb));
+                            var intent = new Android.Content.Intent(this, typeof(ASideWeb));
                             intent.PutExtra("url", customUrl);
                             this.StartActivity(intent);
                             V("!!!-- START : [customURL] Loading " + customUrl + " -- !!");

@@ -20,7 +20,6 @@ using Android.Webkit;
 using Android.Widget;
 using Firebase.Iid;
 
-using Microsoft.WindowsAzure.Messaging;
 
 using Plugin.Badge;
 
@@ -32,12 +31,9 @@ using AlriRo.API;
 using AlriRo.Footer;
 using AlriRo.AppInfo;
 
-using AlriRo.FleksyFly.Components;
-using AlriRo.FleksyFly.Repositories;
 
 using AlriRo.TelmeZa;
 using AlriRo.TelmeZa.Tables;
-using AlriRo.TelmeZa.Repositories;
 
 using AlriRo.Requests;
 using AlriRo.PeristentLayer;

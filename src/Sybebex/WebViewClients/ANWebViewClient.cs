@@ -4,7 +4,6 @@ using Android.Webkit;
 using Sybebex.Activities;
 using AlriRo;
 using AlriRo.AppInfo;
-using Java.Net;
 using AlriRo.PeristentLayer;
 
 namespace Sybebex.WebViewClients

@@ -12,7 +12,6 @@ using AlriRo.AppInfo;
 using AlriRo;
 using AlriRo.Footer;
 using AlriRo.API;
-using Sybebex.Dialogs;
 using Sybebex.Activities;
 using Android.Graphics;
 

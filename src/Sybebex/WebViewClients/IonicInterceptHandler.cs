@@ -5,12 +5,10 @@ using Android.Views;
 using Android.Webkit;
 using AndroidX.AppCompat.App;
 using Sybebex.Activities;
-using Sybebex.Dialogs;
 using Sybebex.Plumbing;
 using AlriRo;
 using AlriRo.AppInfo;
 using AlriRo.PeristentLayer;
-using Java.Interop;
 using Newtonsoft.Json;
 using Plugin.Badge;
 using System;
@@ -44,7 +42,7 @@ namespace Sybebex.WebViewClients
         public IonicInterceptHandler(MainActivity activity)
         {
             _context = new WeakReference<AppCompatActivity>(activity as AppCompatActivity);
-            _ionicHandler = new DroidFeatureHandler(activity as AppCompatActivity, jwt, dbPath);
+            _ionicHandler = new DroidFeatureHandler(activity, jwt, dbPath);
         }
 
         public IonicInterceptHandler(MainActivity activity, WebView view, bool isAuth = false)
@@ -69,7 +67,7 @@ namespace Sybebex.WebViewClients
                 // The stored push is removed before it is shown so it is handled only once.
                 PersistentLayer.Instance.Edit().RemoveKey("pushData").Commit();
                 var data = JsonConvert.DeserializeObject<PushData>(pushDataString);
-                _ionicHandler.ViewPushNotification(data, launchWebView: false);
+                _ionicHandler.ViewPushNotification(data, navigate: false);
             }
         }
 

@@ -7,6 +7,7 @@ using System.IO;
 using System.Net.Http;
 using System.Net;
 using AlriRo;
+using AppInfo = AlriRo.AppInfo;
 using IonicClientApp.ShareLib.Core;
 
 namespace GaldaLin.TouchApp.Viewer.Ionic

@@ -1,0 +1,42 @@
+// The start: prepares the stand-in device (the app's build output, a data folder that lasts
+// between runs), launches the app and reads commands from standard input, printing every event.
+//   open [URI] | tap [VIEW-ID] URL | push KEY=VALUE... | notification | back | offline | online | quit
+using System;
+using System.IO;
+using System.Linq;
+using Android;
+
+class Program
+{
+    static int Main(string[] args)
+    {
+        var data = args.Length > 0 ? args[0] : "device-data";
+        var device = new Device(typeof(Sybebex.Resource).Assembly, AppContext.BaseDirectory, data);
+        device.EventRecorded += line => Console.WriteLine(line);
+        Console.WriteLine("[device] data folder " + device.DataFolder);
+        device.Launch();
+        device.WaitIdle();
+        string input;
+        while ((input = Console.ReadLine()) != null)
+        {
+            var words = input.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0)
+                continue;
+            switch (words[0])
+            {
+                case "open": device.Launch(words.Length > 1 ? words[1] : null); break;
+                case "tap" when words.Length == 3: device.Tap(words[2], words[1]); break;
+                case "tap" when words.Length == 2: device.Tap(words[1]); break;
+                case "push": device.Push(words.Skip(1).Select(w => w.Split('=', 2)).ToDictionary(kv => kv[0], kv => kv.Length > 1 ? kv[1] : "")); break;
+                case "notification": device.TapNotification(); break;
+                case "back": device.Back(); break;
+                case "offline": device.Online = false; Console.WriteLine("[device] offline"); break;
+                case "online": device.Online = true; Console.WriteLine("[device] online"); break;
+                case "quit": return 0;
+                default: Console.WriteLine("[device] commands: open [URI], tap [VIEW-ID] URL, push KEY=VALUE..., notification, back, offline, online, quit"); break;
+            }
+            device.WaitIdle();
+        }
+        return 0;
+    }
+}

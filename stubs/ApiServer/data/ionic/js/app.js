@@ -1,0 +1,1 @@
+window.dashboardVersion = "1.1.0";

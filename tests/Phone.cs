@@ -1,0 +1,92 @@
+// Test helper: one stand-in device for the test process, as on a phone (AppC, PersistentLayer and
+// ANAPI's client live for the process), with the server replacement on a free loopback port.
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Android;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+static class Phone
+{
+    static readonly Lazy<Device> _device = new Lazy<Device>(Create);
+    public static ApiServer Server { get; private set; }
+    public static Device Device => _device.Value;
+    public static string Root { get; private set; }
+    public static string Home => Path.Combine(Device.DataFolder, "Documents");
+    public static string Live => Path.Combine(Home, "zalvemex", "live");
+
+    static Device Create()
+    {
+        Root = Path.Combine(Path.GetTempPath(), "sybebex-tests-" + Guid.NewGuid().ToString("N"));
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        // The app's folder and the server's data, pointed at this run's port.
+        var app = Path.Combine(Root, "app");
+        Copy(AppContext.BaseDirectory, app, "Assets", "Resources", "AndroidManifest.xml");
+        var data = Path.Combine(Root, "server");
+        Copy(Path.Combine(AppContext.BaseDirectory, "data"), data, "apps", "ionic", "images", "footer");
+        foreach (var file in Directory.GetFiles(Root, "*", SearchOption.AllDirectories).Where(f => !f.EndsWith(".png")))
+            File.WriteAllText(file, File.ReadAllText(file).Replace("127.0.0.1:5080", "127.0.0.1:" + port));
+        Server = new ApiServer(data, port);
+        Server.Start();
+        return new Device(typeof(Sybebex.Resource).Assembly, app, Path.Combine(Root, "data"));
+    }
+
+    static void Copy(string from, string to, params string[] names)
+    {
+        foreach (var name in names)
+        {
+            var source = Path.Combine(from, name);
+            if (File.Exists(source))
+            {
+                Directory.CreateDirectory(to);
+                File.Copy(source, Path.Combine(to, name));
+                continue;
+            }
+            foreach (var file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+            {
+                var target = Path.Combine(to, name, Path.GetRelativePath(source, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target);
+            }
+        }
+    }
+
+    /// <summary>The events recorded from now on.</summary>
+    public static Func<string[]> Watch()
+    {
+        var from = Device.Events.Count;
+        return () => Device.Events.Skip(from).ToArray();
+    }
+
+    /// <summary>Launches the app (with an optional link) and waits until the device is idle.</summary>
+    public static string[] Open(string uri = null, bool online = true)
+    {
+        var events = Watch();
+        Device.Online = online;
+        Device.Launch(uri);
+        Device.WaitIdle();
+        return events();
+    }
+
+    /// <summary>Runs an action on the device and returns the events it led to, once idle.</summary>
+    public static string[] Do(Action action)
+    {
+        var events = Watch();
+        action();
+        Device.WaitIdle();
+        return events();
+    }
+
+    public static void Has(string[] events, string expected)
+    {
+        Assert.True(events.Any(e => e.StartsWith(expected)), "no event starting " + expected + " in:\n" + string.Join("\n", events.Where(e => !e.StartsWith("[log] V"))));
+    }
+}
