@@ -6,6 +6,7 @@ public class LaunchTests
     [Fact]
     public void OfflineFirstLaunchCopiesTheBundleToLiveAndOpensTheDashboard()
     {
+        Phone.Forget("current tenant");
         if (Directory.Exists(Phone.Live))
             Directory.Delete(Phone.Live, true);
 

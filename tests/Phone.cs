@@ -36,8 +36,65 @@ static class Phone
             File.WriteAllText(file, File.ReadAllText(file).Replace("127.0.0.1:5080", "127.0.0.1:" + port));
         Server = new ApiServer(data, port);
         Server.Start();
-        return new Device(typeof(Sybebex.Resource).Assembly, app, Path.Combine(Root, "data"));
+        var device = new Device(typeof(Sybebex.Resource).Assembly, app, Path.Combine(Root, "data"));
+        // The bundle's release URL, as the page's changeionicresourceurl sets it.
+        AlriRo.PeristentLayer.PersistentLayer.Instance.Edit().PutString("Ionic Resource Url", Url("ionic/version.txt")).Commit();
+        return device;
     }
+
+    public static AlriRo.PeristentLayer.PersistentLayer Prefs => Device == null ? null : AlriRo.PeristentLayer.PersistentLayer.Instance;
+
+    public static string Url(string path) => "http://127.0.0.1:" + Server.Port + "/" + path;
+
+    /// <summary>A file in the server's data folder.</summary>
+    public static string ServerFile(string path) => Path.Combine(Root, "server", path);
+
+    /// <summary>Replaces a file of the server's data (null removes it) until the returned scope ends.</summary>
+    public static IDisposable ServerData(string path, string content)
+    {
+        var file = ServerFile(path);
+        var old = File.Exists(file) ? File.ReadAllText(file) : null;
+        Write(file, content);
+        return new Scope(() => Write(file, old));
+    }
+
+    static void Write(string file, string content)
+    {
+        if (content == null)
+        {
+            File.Delete(file);
+            return;
+        }
+        Directory.CreateDirectory(Path.GetDirectoryName(file));
+        File.WriteAllText(file, content);
+    }
+
+    class Scope : IDisposable
+    {
+        readonly Action _end;
+        public Scope(Action end) { _end = end; }
+        public void Dispose() => _end();
+    }
+
+    /// <summary>What the server printed while the action ran.</summary>
+    public static string[] ServerLines(Action action)
+    {
+        var lines = new System.Collections.Generic.List<string>();
+        Action<string> print = line => { lock (lines) lines.Add(line); };
+        Server.Printed += print;
+        try { action(); }
+        finally { Server.Printed -= print; }
+        lock (lines) return lines.ToArray();
+    }
+
+    /// <summary>Taps a bridge command on the top screen's web view.</summary>
+    public static string[] Sharp(string action, string data = "", string callback = "cb")
+    {
+        var json = Newtonsoft.Json.JsonConvert.SerializeObject(new { Action = action, Data = data, Callback = callback });
+        return Do(() => Device.Tap("native:ansharp/" + Uri.EscapeDataString(json)));
+    }
+
+    public static void Forget(string key) => Prefs.Edit().RemoveKey(key).Commit();
 
     static void Copy(string from, string to, params string[] names)
     {

@@ -137,7 +137,10 @@ namespace Android
                 Thread.Sleep(50);
                 DateTime last;
                 lock (_events) last = _lastEvent;
-                if (Volatile.Read(ref _busy) == 0 && (DateTime.UtcNow - last).TotalMilliseconds >= quietMillis)
+                // A no-history screen on top (a splash) is still on its way to the next one.
+                var top = TopActivity;
+                if (Volatile.Read(ref _busy) == 0 && (DateTime.UtcNow - last).TotalMilliseconds >= quietMillis
+                    && top?.GetType().GetCustomAttribute<ActivityAttribute>()?.NoHistory != true)
                     return;
             }
         }

@@ -66,10 +66,6 @@ namespace GaldaLin.TouchApp.Viewer.Ionic
                     return;
                 }
 
-                //this is any entirely new app being downloaded and we need to delete the current installation
-                if (isNewCode == true && _liveFolder.Exists)
-                    _liveFolder.Delete(true);
-
                 this._totalDownloadCount = updatables.Count;
                 var noError = false;
                 foreach (var file in updatables)
@@ -96,6 +92,10 @@ namespace GaldaLin.TouchApp.Viewer.Ionic
                     _tempFolder.Delete(true);
                     return;
                 }
+
+                //this is any entirely new app being downloaded and we need to delete the current installation
+                if (isNewCode == true && _liveFolder.Exists)
+                    _liveFolder.Delete(true);
 
                 showMessage("Updating local files...");
 
@@ -275,6 +275,8 @@ namespace GaldaLin.TouchApp.Viewer.Ionic
                         url = url.Substring(0, url.IndexOf('?'));
 
                     var file = serverVersion.Find(f => f.Url.Contains(url) || f.Url == url);
+                    if (file == null)
+                        continue;
                     var serverV = new System.Version(file.Version);
                     var localV = new System.Version(local.Version);
 
@@ -290,7 +292,7 @@ namespace GaldaLin.TouchApp.Viewer.Ionic
                 return serverVersion;
             }
 
-            removables = serverVersion.Where(file => !localVerion.Any(f => f.Url == file.Url)).ToList();
+            removables = localVerion.Where(file => !serverVersion.Any(f => f.Url == file.Url)).ToList();
             updatables.AddRange(newFileList);
             return updatables;
         }
