@@ -109,7 +109,7 @@ public class LaunchOnlineTests
         NoTenant();
         Phone.Has(Phone.Open(), "[image] imgIcon splash");
 
-        new SQLite.SQLiteConnection(Path.Combine(Phone.Home, "zalvemex.db")).Execute("DELETE FROM FileManager");
+        Phone.Sql("DELETE FROM FileManager");
         var splash = Path.Combine(Phone.Home, "1", "TenantSplashImage");
         File.Delete(splash);
         string[] events = null;

@@ -94,6 +94,14 @@ static class Phone
         return Do(() => Device.Tap("native:ansharp/" + Uri.EscapeDataString(json)));
     }
 
+    /// <summary>Runs SQL on the app's database, its tables made first as the app makes them.</summary>
+    public static void Sql(string statement, params object[] args)
+    {
+        var work = new AlriRo.TelmeZa.TelmeZaUnitOfWork();
+        var tables = new object[] { work.Tenant, work.ApiCall, work.FileManager };
+        new SQLite.SQLiteConnection(Path.Combine(Home, "zalvemex.db")).Execute(statement, args);
+    }
+
     public static void Forget(string key) => Prefs.Edit().RemoveKey(key).Commit();
 
     static void Copy(string from, string to, params string[] names)
@@ -140,6 +148,24 @@ static class Phone
         action();
         Device.WaitIdle();
         return events();
+    }
+
+    /// <summary>Waits (up to 15 s) for an event starting with the text, among those since the watch began.</summary>
+    public static string[] Until(Func<string[]> events, string expected)
+    {
+        for (var i = 0; i < 300 && !events().Any(e => e.StartsWith(expected)); i++)
+            Thread.Sleep(50);
+        Device.WaitIdle();
+        return events();
+    }
+
+    /// <summary>The app opened on the corporate dashboard, online.</summary>
+    public static void Dashboard()
+    {
+        Forget("current tenant");
+        Forget("Custom Url");
+        Forget("flip");
+        Open();
     }
 
     public static void Has(string[] events, string expected)

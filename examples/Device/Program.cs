@@ -25,8 +25,8 @@ class Program
             switch (words[0])
             {
                 case "open": device.Launch(words.Length > 1 ? words[1] : null); break;
-                case "tap" when words.Length == 3: device.Tap(words[2], words[1]); break;
-                case "tap" when words.Length == 2: device.Tap(words[1]); break;
+                case "tap" when words.Length > 2 && !words[1].Contains(':'): device.Tap(string.Join(' ', words.Skip(2)), words[1]); break;
+                case "tap" when words.Length > 1: device.Tap(string.Join(' ', words.Skip(1))); break;
                 case "push": device.Push(words.Skip(1).Select(w => w.Split('=', 2)).ToDictionary(kv => kv[0], kv => kv.Length > 1 ? kv[1] : "")); break;
                 case "notification": device.TapNotification(); break;
                 case "back": device.Back(); break;

@@ -235,7 +235,7 @@ namespace Sybebex
 				WebView.SetWebContentsDebuggingEnabled(true);
 			}
 
-			handler = new IonicInterceptHandler(this);
+			handler = new IonicInterceptHandler(this, ionicView);
 
 			ionicView.Settings.AllowFileAccess = true;
 			ionicView.Settings.AllowFileAccessFromFileURLs = true;

@@ -31,7 +31,7 @@ namespace AlriRo.AppInfo
 
         public abstract BuildInfo LoadBuildInfo();
 
-        public TenantUtility tenUtility { get; }
+        public TenantUtility tenUtility => AppC.tenUtil;
 
         public virtual BuildInfo BuildInfoData
         {

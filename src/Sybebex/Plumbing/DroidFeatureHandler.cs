@@ -911,6 +911,8 @@ namespace Sybebex.Plumbing
             }
         }
 
+        internal override void ExternalAuth(string value) => AuthExternal(value);
+
         void AuthExternal(string data)
         {
             var request = Newtonsoft.Json.JsonConvert.DeserializeObject<AnAuthRequest>(data);

@@ -12,5 +12,10 @@ namespace AlriRo.TelmeZa.Services
             _table = _connection.Table<ApiCall>();
         }
 
+        protected override ApiCall Stored(ApiCall data)
+        {
+            return Get(a => a.EndPoint == data.EndPoint);
+        }
+
     }
 }

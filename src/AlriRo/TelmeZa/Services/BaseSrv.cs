@@ -42,8 +42,24 @@ namespace AlriRo.TelmeZa.Services
         public int InsertOrReplace(T data)
         {
             var qry = _table.Connection;
+            // A row never stored (DbId 0) replaces the stored row it stands for, else it is inserted.
+            if (data.DbId == 0)
+            {
+                var stored = Stored(data);
+                if (stored == null)
+                    return qry.Insert(data);
+                data.DbId = stored.DbId;
+            }
             var result = qry.InsertOrReplace(data);
             return result;
+        }
+
+        /// <summary>
+        /// The stored row that an object not yet stored stands for, found by its own key.
+        /// </summary>
+        protected virtual T Stored(T data)
+        {
+            return null;
         }
 
         /// <summary>

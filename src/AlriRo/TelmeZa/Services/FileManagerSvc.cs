@@ -10,5 +10,10 @@ namespace AlriRo.TelmeZa.Services
             TryCreateTable();
             _table = _connection.Table<FileManager>();
         }
+
+        protected override FileManager Stored(FileManager data)
+        {
+            return Get(f => f.FileLoc == data.FileLoc);
+        }
     }
 }

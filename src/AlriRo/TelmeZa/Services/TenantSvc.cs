@@ -12,5 +12,10 @@ namespace AlriRo.TelmeZa.Services
             _table = _connection.Table<Tenant>();
         }
 
+        protected override Tenant Stored(Tenant data)
+        {
+            return Get(t => t.Id == data.Id);
+        }
+
     }
 }
