@@ -10,6 +10,14 @@ public class BridgeTests
 {
     static string[] Tap(string url) => Phone.Do(() => Phone.Device.Tap(url));
 
+    /// <summary>Taps a request whose answer comes back later, and waits for its callback.</summary>
+    static string[] Call(string url)
+    {
+        var events = Phone.Watch();
+        Phone.Device.Tap(url);
+        return Phone.Until(events, "[script] ionicView javascript:");
+    }
+
     [Fact]
     public void SchemesStartTheDialerMailMapsSmsAndTheStore()
     {
@@ -55,16 +63,16 @@ public class BridgeTests
         string Request(string method, string path, bool cached = false) =>
             "native:anrequest/" + JsonConvert.SerializeObject(new { Url = Phone.Url(path), Method = method, Data = "{}", OnSuccess = "ok", OnError = "bad", IsCached = cached, ExpireMin = 5 });
 
-        Phone.Has(Tap(Request("GET", "apps/7/tenants/1")), "[script] ionicView javascript:ok(\"{");
-        Phone.Has(Tap(Request("GET", "apps/7/tenants/42")), "[script] ionicView javascript:bad(\"\")");
-        Phone.Has(Tap(Request("PUT", "apps/7/tenants/1")), "[script] ionicView javascript:bad(");
-        Phone.Has(Tap(Request("POST", "apps/7/tenants/0/createtrackingentry")), "[script] ionicView javascript:bad(");
+        Phone.Has(Call(Request("GET", "apps/7/tenants/1")), "[script] ionicView javascript:ok(\"{");
+        Phone.Has(Call(Request("GET", "apps/7/tenants/42")), "[script] ionicView javascript:bad(\"\")");
+        Phone.Has(Call(Request("PUT", "apps/7/tenants/1")), "[script] ionicView javascript:bad(");
+        Phone.Has(Call(Request("POST", "apps/7/tenants/0/createtrackingentry")), "[script] ionicView javascript:bad(");
 
         Phone.Sql("DELETE FROM ApiCall");
-        var fetched = Phone.ServerLines(() => Tap(Request("GET", "apps/7/tenants/2", true)));
-        var cached = Phone.ServerLines(() => Phone.Has(Tap(Request("GET", "apps/7/tenants/2", true)), "[script] ionicView javascript:ok(\"{"));
+        var fetched = Phone.ServerLines(() => Call(Request("GET", "apps/7/tenants/2", true)));
+        var cached = Phone.ServerLines(() => Phone.Has(Call(Request("GET", "apps/7/tenants/2", true)), "[script] ionicView javascript:ok(\"{"));
         Phone.Sql("UPDATE ApiCall SET CallDate = ?", System.DateTime.UtcNow.AddMinutes(-6));
-        var expired = Phone.ServerLines(() => Tap(Request("GET", "apps/7/tenants/2", true)));
+        var expired = Phone.ServerLines(() => Call(Request("GET", "apps/7/tenants/2", true)));
 
         Assert.Single(fetched, l => l.Contains("GET /apps/7/tenants/2"));
         Assert.Empty(cached);
@@ -122,8 +130,8 @@ public class BridgeTests
             events = events.Concat(Phone.Sharp("trackurl", "/orders")).Concat(Phone.Sharp("trackscreen", "Orders"))
                 .Concat(Phone.Sharp("trackcustom", "plan:gold")).Concat(Phone.Sharp("trackcustom2", "a:1;b:2")).ToArray();
         });
-        Phone.Has(events, "[analytics] YOUR_AN_TRACKING_ID av=1.0 t=event ec=IONIC-Click ea=Menu");
-        Phone.Has(events, "[analytics] YOUR_AN_TRACKING_ID av=1.0 dp=/orders t=screenview");
+        Phone.Hit(events, "YOUR_AN_TRACKING_ID", "t=event ec=IONIC-Click ea=Menu");
+        Assert.Contains(events, e => e.StartsWith("[analytics] YOUR_AN_TRACKING_ID") && e.Contains(" dp=/orders "));
         Phone.Has(events, "[firebase] event ionic_custom plan=gold");
         Phone.Has(events, "[firebase] event ionic_custom2 a=1 b=2");
         Assert.Contains(server, l => l.Contains("label=event_click {\"EventCategory\":\"Menu\""));
@@ -268,7 +276,9 @@ public class BridgeTests
     public void APushOpenedAtLaunchReachesTheDashboardView()
     {
         Phone.Dashboard();
-        Phone.Do(() => Phone.Device.Push(new System.Collections.Generic.Dictionary<string, string> { ["message"] = "Sale today", ["url"] = "#/Sale" }));
+        var pushed = Phone.Watch();
+        Phone.Device.Push(new System.Collections.Generic.Dictionary<string, string> { ["message"] = "Sale today", ["url"] = "#/Sale" });
+        Phone.Until(pushed, "[notification]");
         var events = Phone.Do(Phone.Device.TapNotification);
         Phone.Has(events, "[activity] MainActivity showPush=1");
         Phone.Has(events, "[script] ionicView sessionStorage.setItem('pushData', '{\"id\":0,\"title\":null,\"message\":\"Sale today\",\"url\":\"#/Sale\",\"showMessage\":false}')");

@@ -113,7 +113,12 @@ public class LaunchOnlineTests
         var splash = Path.Combine(Phone.Home, "1", "TenantSplashImage");
         File.Delete(splash);
         string[] events = null;
-        var first = Phone.ServerLines(() => events = Phone.Open("com.sybebex.app://open?Id=1"));
+        var first = Phone.ServerLines(() =>
+        {
+            var watch = Phone.Watch();
+            Phone.Device.Launch("com.sybebex.app://open?Id=1");
+            events = Phone.Until(watch, "[view] progressText Visible");
+        });
         var second = Phone.ServerLines(() => Phone.Open());
 
         Phone.Has(events, "[image] imgIcon " + splash);

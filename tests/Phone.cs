@@ -138,7 +138,13 @@ static class Phone
         Device.Online = online;
         Device.Launch(uri);
         Device.WaitIdle();
-        return events();
+        return NoCrash(events());
+    }
+
+    static string[] NoCrash(string[] events)
+    {
+        Assert.DoesNotContain(events, e => e.StartsWith("[crash]"));
+        return events;
     }
 
     /// <summary>Runs an action on the device and returns the events it led to, once idle.</summary>
@@ -147,7 +153,7 @@ static class Phone
         var events = Watch();
         action();
         Device.WaitIdle();
-        return events();
+        return NoCrash(events());
     }
 
     /// <summary>Waits (up to 15 s) for an event starting with the text, among those since the watch began.</summary>
@@ -156,7 +162,7 @@ static class Phone
         for (var i = 0; i < 300 && !events().Any(e => e.StartsWith(expected)); i++)
             Thread.Sleep(50);
         Device.WaitIdle();
-        return events();
+        return NoCrash(events());
     }
 
     /// <summary>The app opened on the corporate dashboard, online.</summary>
@@ -166,6 +172,12 @@ static class Phone
         Forget("Custom Url");
         Forget("flip");
         Open();
+    }
+
+    /// <summary>An analytics hit of that tracker ending with the hit's own values (the tracker keeps earlier ones).</summary>
+    public static void Hit(string[] events, string tracker, string hit)
+    {
+        Assert.True(events.Any(e => e.StartsWith("[analytics] " + tracker + " ") && e.EndsWith(" " + hit)), "no hit " + hit + " in:\n" + string.Join("\n", events.Where(e => e.StartsWith("[analytics]"))));
     }
 
     public static void Has(string[] events, string expected)

@@ -1,6 +1,6 @@
 // The start: prepares the stand-in device (the app's build output, a data folder that lasts
 // between runs), launches the app and reads commands from standard input, printing every event.
-//   open [URI] | tap [VIEW-ID] URL | push KEY=VALUE... | notification | back | offline | online | quit
+//   open [URI] | tap [VIEW-ID] URL | tap VIEW-ID | push KEY=VALUE... | notification | back | offline | online | quit
 using System;
 using System.IO;
 using System.Linq;
@@ -26,6 +26,7 @@ class Program
             {
                 case "open": device.Launch(words.Length > 1 ? words[1] : null); break;
                 case "tap" when words.Length > 2 && !words[1].Contains(':'): device.Tap(string.Join(' ', words.Skip(2)), words[1]); break;
+                case "tap" when words.Length == 2 && !words[1].Contains(':'): device.Tap(null, words[1]); break;
                 case "tap" when words.Length > 1: device.Tap(string.Join(' ', words.Skip(1))); break;
                 case "push": device.Push(words.Skip(1).Select(w => w.Split('=', 2)).ToDictionary(kv => kv[0], kv => kv.Length > 1 ? kv[1] : "")); break;
                 case "notification": device.TapNotification(); break;
@@ -33,7 +34,7 @@ class Program
                 case "offline": device.Online = false; Console.WriteLine("[device] offline"); break;
                 case "online": device.Online = true; Console.WriteLine("[device] online"); break;
                 case "quit": return 0;
-                default: Console.WriteLine("[device] commands: open [URI], tap [VIEW-ID] URL, push KEY=VALUE..., notification, back, offline, online, quit"); break;
+                default: Console.WriteLine("[device] commands: open [URI], tap [VIEW-ID] URL, tap VIEW-ID, push KEY=VALUE..., notification, back, offline, online, quit"); break;
             }
             device.WaitIdle();
         }

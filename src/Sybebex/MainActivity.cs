@@ -179,7 +179,8 @@ namespace Sybebex
 		{
 			base.OnResume();
 
-			ShowHideNetwork();
+			if (internetLabel != null)
+				ShowHideNetwork();
 		}
 
 

@@ -159,7 +159,7 @@ namespace Android.App
 
         public T FindViewById<T>(int id) where T : View => _views.TryGetValue(id, out var v) ? v as T : null;
 
-        internal IEnumerable<WebView> WebViews() => _content == null ? Enumerable.Empty<WebView>() : _content.Descendants().OfType<WebView>();
+        internal IEnumerable<View> Views() => _content == null ? Enumerable.Empty<View>() : _content.Descendants();
     }
 
     public class DialogClickEventArgs : EventArgs { }

@@ -174,6 +174,12 @@ namespace Android
 
         internal void Create(Intent intent)
         {
+            // ClearTop: an instance of the same screen already running goes, with all above it.
+            var running = RunningActivities();
+            var same = running.FindIndex(a => a.GetType() == intent.ComponentType);
+            if (intent.Flags.HasFlag(ActivityFlags.ClearTop) && same >= 0)
+                foreach (var a in running.Skip(same))
+                    a.PerformFinish(false);
             var activity = (Activity)Activator.CreateInstance(intent.ComponentType);
             activity.Intent = intent;
             lock (Activities) Activities.Add(activity);
@@ -239,12 +245,25 @@ namespace Android
         #endregion
 
         #region Web views
-        /// <summary>The visible web view of the top activity (or the one with that id) navigates.</summary>
+        /// <summary>
+        /// The visible web view of the top activity (or the one with that id) navigates; with no
+        /// URL the view with that id is tapped (a refresh layout is pulled down).
+        /// </summary>
         public void Tap(string url, string viewId = null)
         {
             Post(() =>
             {
-                var view = TopActivity?.WebViews().LastOrDefault(v => viewId == null ? v.Visibility == Views.ViewStates.Visible : v.IdName == viewId);
+                if (url == null)
+                {
+                    var target = TopActivity?.Views().LastOrDefault(v => v.IdName == viewId);
+                    Record("tap", viewId + (target == null ? " not found" : ""));
+                    if (target is AndroidX.SwipeRefreshLayout.Widget.SwipeRefreshLayout refresher)
+                        refresher.PerformRefresh();
+                    else
+                        target?.PerformClick();
+                    return;
+                }
+                var view = TopActivity?.Views().OfType<Webkit.WebView>().LastOrDefault(v => viewId == null ? v.Visibility == Views.ViewStates.Visible : v.IdName == viewId);
                 if (view == null)
                 {
                     Record("tap", "no web view for " + url);

@@ -280,9 +280,7 @@ namespace Sybebex.WebViewClients
                                 }
                                 else
                                 {
-                                    // With no '#', ToString is called on the array, not on the
-                                    // address.
-                                    data = url2.ToString().Substring(1);
+                                    data = url2[0].Substring(1);
                                 }
                                 // The native data is appended as a path under zalvemex/live, so it
                                 // must begin with '/'.
