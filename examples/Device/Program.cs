@@ -2,6 +2,7 @@
 // between runs), launches the app and reads commands from standard input, printing every event.
 //   open [URI] | tap [VIEW-ID] URL | tap VIEW-ID | push KEY=VALUE... | notification | back | offline | online | quit
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Android;
@@ -28,7 +29,7 @@ class Program
                 case "tap" when words.Length > 2 && !words[1].Contains(':'): device.Tap(string.Join(' ', words.Skip(2)), words[1]); break;
                 case "tap" when words.Length == 2 && !words[1].Contains(':'): device.Tap(null, words[1]); break;
                 case "tap" when words.Length > 1: device.Tap(string.Join(' ', words.Skip(1))); break;
-                case "push": device.Push(words.Skip(1).Select(w => w.Split('=', 2)).ToDictionary(kv => kv[0], kv => kv.Length > 1 ? kv[1] : "")); break;
+                case "push": device.Push(PushData(words.Skip(1))); break;
                 case "notification": device.TapNotification(); break;
                 case "back": device.Back(); break;
                 case "offline": device.Online = false; Console.WriteLine("[device] offline"); break;
@@ -39,5 +40,21 @@ class Program
             device.WaitIdle();
         }
         return 0;
+    }
+
+    /// <summary>KEY=VALUE pairs; a word without '=' goes on with the value before it.</summary>
+    static Dictionary<string, string> PushData(IEnumerable<string> words)
+    {
+        var data = new Dictionary<string, string>();
+        string key = null;
+        foreach (var word in words)
+        {
+            var kv = word.Split('=', 2);
+            if (kv.Length == 2)
+                data[key = kv[0]] = kv[1];
+            else if (key != null)
+                data[key] += " " + word;
+        }
+        return data;
     }
 }

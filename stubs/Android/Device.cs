@@ -225,6 +225,7 @@ namespace Android
         {
             Firebase.Iid.FirebaseInstanceId.Instance.Token = Token;
             NewService<Firebase.Messaging.FirebaseMessagingService>()?.OnNewToken(Token);
+            NewService<Firebase.Iid.FirebaseInstanceIdService>()?.OnTokenRefresh();
         }
 
         /// <summary>A push arrives from Firebase, on a worker thread as on the phone.</summary>
