@@ -43,13 +43,14 @@ public class WebScreenTests
         Phone.Open("com.sybebex.app://open?Id=1");
         File.Delete(Path.Combine(Phone.Home, "1", "TenantIcon"));
         Phone.Sql("DELETE FROM FileManager WHERE Type = ?", AlriRo.TelmeZa.Tables.FileType.TenantIcon);
+        Phone.Prefs.Edit().PutInt("Push Log Count", 3).Commit();
         string[] events = null;
         var server = Phone.ServerLines(() => events = Phone.Do(() => Phone.Device.Tap("native:bsideweb")));
         Phone.Has(events, "[load] ContentWebView https://harbour.example.com/");
         Phone.Has(events, "[text] tenantName: Harbour Stre...");
         Phone.Has(events, "[image] tenantIcon " + Path.Combine(Phone.Home, "1", "TenantIcon"));
         Phone.Has(events, "[load] FooterWebView " + Phone.Url("footer/index.html"));
-        Phone.Has(events, "[script] FooterWebView showCounter('0')");
+        Phone.Has(events, "[script] FooterWebView showCounter('3')");
         Assert.Single(server, l => l.Contains("GET /images/icon-1.png"));
         Phone.Has(Tap("tenantIcon"), "[finish] BSideWeb");
         Assert.DoesNotContain(Phone.ServerLines(() => Phone.Do(() => Phone.Device.Tap("native:bsideweb"))), l => l.Contains("GET /images/icon-1.png"));
