@@ -42,7 +42,15 @@ static class Phone
         return device;
     }
 
-    public static AlriRo.PeristentLayer.PersistentLayer Prefs => Device == null ? null : AlriRo.PeristentLayer.PersistentLayer.Instance;
+    /// <summary>The app's preferences; the device is made first, as the app needs its context.</summary>
+    public static AlriRo.PeristentLayer.PersistentLayer Prefs
+    {
+        get
+        {
+            var device = Device;
+            return AlriRo.PeristentLayer.PersistentLayer.Instance;
+        }
+    }
 
     public static string Url(string path) => "http://127.0.0.1:" + Server.Port + "/" + path;
 
