@@ -77,6 +77,30 @@ public class LaunchOnlineTests
     }
 
     [Fact]
+    public void ALaunchStoresTheTenantAsTheServerHasItNowInItsOneRow()
+    {
+        NoTenant();
+        Phone.Open("com.sybebex.app://open?Id=1");
+        var changed = File.ReadAllText(Phone.ServerFile("apps/7/tenants/1.json")).Replace("harbour.example.com", "harbour.example.net");
+        using (Phone.ServerData("apps/7/tenants/1.json", changed))
+            Phone.Open();
+
+        Assert.Equal("https://harbour.example.net/", AppC.tenUtil.CurrentTenant.Url);
+        Assert.Single(new TelmeZaUnitOfWork().Tenant.Find(t => t.Id == 1));
+        Assert.True(AppC.tenUtil.CurrentTenant.Notify);
+    }
+
+    [Fact]
+    public void FavoritesAddWholeTenantIds()
+    {
+        NoTenant();
+        Phone.Forget("Favorite Tenants");
+        Phone.Open("com.sybebex.app://open?Id=15");
+        Phone.Open("com.sybebex.app://open?Id=5");
+        Assert.Equal("15,5,", Phone.Prefs.GetString("Favorite Tenants", null));
+    }
+
+    [Fact]
     public void UnknownAndDisabledTenantsEndInTheCorporateView()
     {
         foreach (var id in new[] { 99, 3 })
@@ -165,6 +189,7 @@ public class LaunchOnlineTests
     public void ATenantTheServerMovedRollsUpWithAnAlert()
     {
         NoTenant();
+        Phone.Forget("Favorite Tenants");
         var moved = File.ReadAllText(Phone.ServerFile("apps/7/tenants/2.json"));
         using (Phone.ServerData("apps/7/tenants/6.json", moved.Replace("\"Id\": 2", "\"Id\": 6")))
             Phone.Open("com.sybebex.app://open?Id=6");
@@ -175,6 +200,7 @@ public class LaunchOnlineTests
         Phone.Has(events, "[activity] MainActivity Roll Up=True");
         Phone.Has(events, "[dialog] You have been moved to Hilltop. [OK]");
         Assert.Equal(2, Phone.Prefs.GetInt("current tenant", 0));
+        Assert.Equal("6,2,", Phone.Prefs.GetString("Favorite Tenants", null));
         Assert.False(new TelmeZaUnitOfWork().Tenant.Get(t => t.Id == 6)?.Notify ?? false);
     }
 }

@@ -271,7 +271,10 @@ namespace Sybebex.Activities
                 var _tenant = await ANAPI.FetchTenantAsync(AppC.core.CurrentAppInfo.AppId, AppC.tenUtil.CurrentTenant.Id);
                 var tenant = _tenant;
                 if (tenant != null)
-                    work.Tenant.Insert(tenant);
+                {
+                    tenant.Notify = AppC.tenUtil.CurrentTenant.Notify;
+                    InsertTenant(tenant);
+                }
                 else
                     tenant = AppC.tenUtil.CurrentTenant;
                 FileManagerUtility fileMan = new FileManagerUtility();
@@ -342,7 +345,7 @@ namespace Sybebex.Activities
         public void AddFavorite(string data)
         {
             var existing = PersistentLayer.Instance.GetString("Favorite Tenants", string.Empty);
-            if (!existing.Contains(data))
+            if (!("," + existing).Contains("," + data + ","))
             {
                 existing += data + ",";
                 PersistentLayer.Instance.Edit().PutString("Favorite Tenants", existing).Commit();
@@ -412,6 +415,7 @@ namespace Sybebex.Activities
                 AppC.Analytics.SetCustomDimension((int)CustomDimensionFlags.View, "Customer View");
                 PersistentLayer.Instance.Edit().PutInt("current tenant", t.Id).Commit();
                 _rollUp = true;
+                tenantID = t.Id;
             }
             else
             {
