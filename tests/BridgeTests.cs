@@ -165,13 +165,15 @@ public class BridgeTests
         Phone.Has(Phone.Until(events, "[script] ionicView javascript:flip(\"Fail\")"), "[dialog] This Store does not serve your area: Please choose another Store [OK]");
 
         Phone.Has(Phone.Sharp("azureregistration", "tenant_2,news"), "[hub] sybebex-hub fcm-");
-        Assert.Equal(2, Phone.Prefs.GetInt("IonicId", 0));
+        Assert.Equal(2, Phone.Prefs.GetInt("Ionic Tenant ID", 0));
         Assert.Equal(new[] { "news", "tenant_2" }, Phone.Prefs.GetStringSet("tags", null).OrderBy(t => t));
 
         events = Phone.Watch();
         Phone.Sharp("asideflip");
         Phone.Has(Phone.Until(events, "[recreate] MainActivity"), "[load] ionicView file://" + Phone.Live + "/index.html#/MasterDashboard");
         Assert.False(Phone.Prefs.HasKey("current tenant"));
+        Assert.Contains(Phone.ServerLines(() => Phone.Sharp("trackscreen", "Orders")), l => l.StartsWith("[tracking] app=7 tenant=2 label=screenviews"));
+        Phone.Forget("Ionic Tenant ID");
     }
 
     [Fact]
@@ -179,13 +181,13 @@ public class BridgeTests
     {
         Phone.Dashboard();
         Phone.Device.InstalledApps.Add("com.chat.app/com.chat.app.ShareActivity");
-        string Share(string component) => JsonConvert.SerializeObject(new { Type = "text/plain", Text = "Look", Component = component, ComponentActivity = "" });
+        string Share(string component) => JsonConvert.SerializeObject(new { Type = "text/plain", Text = "Look", Component = component });
 
         Phone.Has(Phone.Sharp("contentshare", "Hello there"), "[intent] android.intent.action.CHOOSER android.intent.extra.INTENT={android.intent.action.SEND type=text/plain android.intent.extra.TEXT=Hello there}");
         Phone.Has(Phone.Sharp("contentshare", Share("chat")), "[intent] android.intent.action.SEND type=text/plain component=com.chat.app/com.chat.app.ShareActivity android.intent.extra.TEXT=Look");
         Phone.Has(Phone.Sharp("contentshare", Share("mail")), "[intent] android.intent.action.CHOOSER android.intent.extra.INTENT={android.intent.action.SEND type=text/plain android.intent.extra.TEXT=Look}");
-        var installed = JsonConvert.SerializeObject(new[] { new { Type = "text/plain", Component = "Chat", ComponentActivity = "" }, new { Type = "text/plain", Component = "mail", ComponentActivity = "" } });
-        Phone.Has(Phone.Sharp("componentinstalled", installed, "ci"), "[script] ionicView javascript:ci(\"[{\\\"Component\\\":\\\"Chat\\\",\\\"ComponentActivity\\\":\\\"\\\",\\\"Exists\\\":true},{\\\"Component\\\":\\\"mail\\\",\\\"ComponentActivity\\\":\\\"\\\",\\\"Exists\\\":false}]\")");
+        var installed = JsonConvert.SerializeObject(new object[] { new { Type = "text/plain", Component = "Chat", ComponentActivity = "" }, new { Type = "text/plain", Component = "mail" } });
+        Phone.Has(Phone.Sharp("componentinstalled", installed, "ci"), "[script] ionicView javascript:ci(\"[{\\\"Component\\\":\\\"Chat\\\",\\\"ComponentActivity\\\":\\\"\\\",\\\"Exists\\\":true},{\\\"Component\\\":\\\"mail\\\",\\\"ComponentActivity\\\":null,\\\"Exists\\\":false}]\")");
     }
 
     [Fact]

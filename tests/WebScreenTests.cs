@@ -147,6 +147,8 @@ public class WebScreenTests
         var events = Start(Screen<SettingsWeb>().PutExtra("id", 5));
         Phone.Has(events, "[load] ionicView file://" + Phone.Live + "/index.html#/PushDetails/?pid=5");
         Phone.Has(events, "[view] IonicProgFrame Gone");
+        Phone.Has(Tap("ionicView", "sms:5550101"), "[intent] android.intent.action.SENDTO smsto:");
+        Phone.Has(Tap("ionicView", "native:browse/www.example.org"), "[customtab] www.example.org");
         Phone.Has(Tap("ionicView", "native:close"), "[finish] SettingsWeb");
         Phone.Has(Start(Screen<SettingsWeb>().PutExtra("url", "https://s.example.com/")), "[load] ionicView https://s.example.com/");
         Phone.Device.Back();

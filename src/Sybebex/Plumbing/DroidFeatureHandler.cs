@@ -187,7 +187,7 @@ namespace Sybebex.Plumbing
 
             if (currentTenant == null)
             {
-                currentTenant = await ANAPI.FetchTenantAsync(AppC.core.CurrentAppInfo.AppId, PersistentLayer.Instance.GetInt("IonicId", 0));
+                currentTenant = await ANAPI.FetchTenantAsync(AppC.core.CurrentAppInfo.AppId, PersistentLayer.Instance.GetInt("Ionic Tenant ID", 0));
             }
 
             if (currentTenant != null)
@@ -324,7 +324,7 @@ namespace Sybebex.Plumbing
 
                 var smsIntent = new Intent(Intent.ActionSendto, uri).PutExtra("sms_body", shareMessage);
                 smsIntent.SetFlags(ActivityFlags.NewTask);
-                Main.StartActivity(smsIntent);
+                Application.Context.StartActivity(smsIntent);
 
             }
             catch (Exception ex)
@@ -646,7 +646,7 @@ namespace Sybebex.Plumbing
                 if (l.StartsWith("tenant_"))
                 {
                     var externId = l.Replace("tenant_", "");
-                    PersistentLayer.Instance.Edit().PutInt("IonicId", Convert.ToInt32(externId)).Commit();
+                    PersistentLayer.Instance.Edit().PutInt("Ionic Tenant ID", Convert.ToInt32(externId)).Commit();
                 }
             }
 
@@ -729,8 +729,8 @@ namespace Sybebex.Plumbing
                 intent.PutExtra(Intent.ExtraStream, Android.Net.Uri.Parse(request.ImageUri));
             }
 
-            request.Component = request.Component.ToLower();
-            request.ComponentActivity = request.ComponentActivity.ToLower();
+            request.Component = request.Component?.ToLower();
+            request.ComponentActivity = request.ComponentActivity?.ToLower();
 
             ActivityInfo installed = null;
 
@@ -792,7 +792,7 @@ namespace Sybebex.Plumbing
             {
                 var intent = new Intent();
                 intent.SetType(request.Type);
-                var installed = GetInstalledActivity(intent, request.Component.ToLower(), request.ComponentActivity.ToLower());
+                var installed = GetInstalledActivity(intent, request.Component.ToLower(), request.ComponentActivity?.ToLower());
                 var exists = installed != null;
 
                 var response = new ANSharpRequestDataResponse();
@@ -942,6 +942,10 @@ namespace Sybebex.Plumbing
                 if (MainOpen())
                 {
                     manager = new CustomTabsActivityManager(Main);
+                }
+                else
+                {
+                    manager = new CustomTabsActivityManager(Settings);
                 }
 
                 manager.LaunchUrl(url, customTabsIntent);
