@@ -102,7 +102,7 @@ public class BridgeTests
         Phone.Has(Phone.Sharp("pushupdate"), "[badge] 0");
         Assert.Equal(0, Phone.Prefs.GetInt("Push Log Count", -1));
         Phone.Has(Phone.Sharp("checkpushaccess", "", "pa"), "[script] ionicView javascript:pa(\"1\")");
-        Phone.Has(Phone.Sharp("about", "", "ab"), "[script] ionicView javascript:ab(\"1.0|Stand-in Device|Android|33|");
+        Phone.Has(Phone.Sharp("about", "", "ab"), "[script] ionicView javascript:ab(\"1.0|Stand-in Device|Android|33|US\")");
         Phone.Has(Phone.Sharp("language", "", "lang"), "[script] ionicView javascript:lang(\"en,en-US\")");
         Phone.Has(Phone.Sharp("getionicurl", "", "u"), "[script] ionicView javascript:u(\"file://" + Phone.Live + "/index.html#/MasterDashboard\")");
         Phone.Has(Phone.Sharp("currenttenant", "", "ct"), "[script] ionicView javascript:ct(\"\")");
@@ -184,7 +184,7 @@ public class BridgeTests
         string Share(string component) => JsonConvert.SerializeObject(new { Type = "text/plain", Text = "Look", Component = component });
 
         Phone.Has(Phone.Sharp("contentshare", "Hello there"), "[intent] android.intent.action.CHOOSER android.intent.extra.INTENT={android.intent.action.SEND type=text/plain android.intent.extra.TEXT=Hello there}");
-        Phone.Has(Phone.Sharp("contentshare", Share("chat")), "[intent] android.intent.action.SEND type=text/plain component=com.chat.app/com.chat.app.ShareActivity android.intent.extra.TEXT=Look");
+        Phone.Has(Phone.Sharp("contentshare", Share("chat")), "[intent] android.intent.action.SEND type=text/plain component=com.chat.app/com.chat.app.ShareActivity package=com.chat.app android.intent.extra.TEXT=Look");
         Phone.Has(Phone.Sharp("contentshare", Share("mail")), "[intent] android.intent.action.CHOOSER android.intent.extra.INTENT={android.intent.action.SEND type=text/plain android.intent.extra.TEXT=Look}");
         var installed = JsonConvert.SerializeObject(new object[] { new { Type = "text/plain", Component = "Chat", ComponentActivity = "" }, new { Type = "text/plain", Component = "mail" } });
         Phone.Has(Phone.Sharp("componentinstalled", installed, "ci"), "[script] ionicView javascript:ci(\"[{\\\"Component\\\":\\\"Chat\\\",\\\"ComponentActivity\\\":\\\"\\\",\\\"Exists\\\":true},{\\\"Component\\\":\\\"mail\\\",\\\"ComponentActivity\\\":null,\\\"Exists\\\":false}]\")");

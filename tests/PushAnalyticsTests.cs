@@ -75,10 +75,12 @@ public class PushAnalyticsTests
         Assert.False(Phone.Prefs.HasKey("pushData"));
         Phone.Device.Back();
 
-        FcmAzure.currentActivity = null;
+        Phone.Do(Phone.Device.Back);
+        Phone.Has(Phone.Do(Phone.Device.Back), "[exit] 0");
         Push("id=5", "message=Modal please", "url=#/Modal");
         Phone.Has(Phone.Do(Phone.Device.TapNotification), "[script] ionicView window.pushModal.show(");
-        Assert.DoesNotContain(Phone.Do(Phone.Device.TapNotification), e => e.Contains("pushModal"));
+        Assert.False(Phone.Prefs.HasKey("pushData"));
+        Assert.DoesNotContain(Phone.Do(Phone.Device.TapNotification), e => e.StartsWith("[activity]"));
     }
 
     [Fact]
@@ -87,6 +89,17 @@ public class PushAnalyticsTests
         Phone.Dashboard();
         var words = "aaaaaaaaaa bbbbbbbbbb cccccccccc ddddddd eeeee " + new string('f', 45) + " g";
         Phone.Has(Push("message=" + words), "[notification] Sybebex: " + words + " | aaaaaaaaaa bbbbbbbbbb cccccccccc ddddddd | eeeee | " + new string('f', 45) + " | g");
+    }
+
+    [Fact]
+    public void AnExceptionTheAppDoesNotCatchReachesAnalytics()
+    {
+        Phone.Dashboard();
+        var events = Phone.Watch();
+        Phone.Device.Tap("native:ansharp/{\"Action\":\"trackcustom\",\"Data\":\"nocolon\"}");
+        Phone.Device.WaitIdle();
+        Assert.Contains(events(), e => e.StartsWith("[analytics] YOUR_AN_TRACKING_ID ") && e.Contains(" Method: UnhandledException ") && e.Contains(" Type: IndexOutOfRangeException "));
+        Phone.Has(events(), "[crash] IndexOutOfRangeException");
     }
 
     static void Caller() => AppC.Analytics.SendError<PushAnalyticsTests>(ErrorBuilder.New(new InvalidOperationException("boom")));

@@ -1,10 +1,12 @@
 // The start: prepares the stand-in device (the app's build output, a data folder that lasts
 // between runs), launches the app and reads commands from standard input, printing every event.
-//   open [URI] | tap [VIEW-ID] URL | tap VIEW-ID | push KEY=VALUE... | notification | back | offline | online | quit
+//   open [URI] | tap [VIEW-ID] URL | tap VIEW-ID | push KEY=VALUE... | notification | back | offline | online
+//   | install PACKAGE | notifications on|off | quit
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using Android;
 
 class Program
@@ -15,6 +17,10 @@ class Program
         var device = new Device(typeof(Sybebex.Resource).Assembly, AppContext.BaseDirectory, data);
         device.EventRecorded += line => Console.WriteLine(line);
         Console.WriteLine("[device] data folder " + device.DataFolder);
+        // The bundle's release URL, as the page's changeionicresourceurl sets it: the server replacement's.
+        var prefs = AlriRo.PeristentLayer.PersistentLayer.Instance;
+        if (!prefs.HasKey("Ionic Resource Url"))
+            prefs.Edit().PutString("Ionic Resource Url", XDocument.Load(Path.Combine(AppContext.BaseDirectory, "Assets", "buildinfo.xml")).Root.Element("APIv2Url").Value + "ionic/version.txt").Commit();
         device.Launch();
         device.WaitIdle();
         string input;
@@ -34,8 +40,10 @@ class Program
                 case "back": device.Back(); break;
                 case "offline": device.Online = false; Console.WriteLine("[device] offline"); break;
                 case "online": device.Online = true; Console.WriteLine("[device] online"); break;
+                case "install" when words.Length > 1: device.InstalledApps.Add(words[1]); Console.WriteLine("[device] installed " + words[1]); break;
+                case "notifications" when words.Length > 1: device.NotificationsEnabled = words[1] == "on"; Console.WriteLine("[device] notifications " + (device.NotificationsEnabled ? "on" : "off")); break;
                 case "quit": return 0;
-                default: Console.WriteLine("[device] commands: open [URI], tap [VIEW-ID] URL, tap VIEW-ID, push KEY=VALUE..., notification, back, offline, online, quit"); break;
+                default: Console.WriteLine("[device] commands: open [URI], tap [VIEW-ID] URL, tap VIEW-ID, push KEY=VALUE..., notification, back, offline, online, install PACKAGE, notifications on|off, quit"); break;
             }
             device.WaitIdle();
         }

@@ -64,7 +64,6 @@ namespace Android.App
         }
 
         protected virtual void OnCreate(Bundle savedInstanceState) { }
-        protected virtual void OnStart() { }
         protected virtual void OnResume() { }
         public virtual void OnBackPressed() => Finish();
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults) { }
@@ -72,7 +71,6 @@ namespace Android.App
         internal void PerformCreate()
         {
             OnCreate(null);
-            OnStart();
             OnResume();
         }
 
@@ -214,6 +212,7 @@ namespace Android.App
         internal string Title, Text;
         internal List<string> Lines = new List<string>();
         internal PendingIntent ContentIntent;
+        internal bool AutoCancel;
 
         public class Style : Java.Lang.Object { }
 
@@ -234,7 +233,7 @@ namespace Android.App
             public Builder SetLargeIcon(Graphics.Bitmap icon) => this;
             public Builder SetContentTitle(string title) { _n.Title = title; return this; }
             public Builder SetContentText(string text) { _n.Text = text; return this; }
-            public Builder SetAutoCancel(bool autoCancel) => this;
+            public Builder SetAutoCancel(bool autoCancel) { _n.AutoCancel = autoCancel; return this; }
             public Builder SetContentIntent(PendingIntent intent) { _n.ContentIntent = intent; return this; }
             public Builder SetStyle(Style style) { _n.Lines = (style as InboxStyle)?.Lines ?? _n.Lines; return this; }
             public Notification Build() => _n;
@@ -247,7 +246,7 @@ namespace Android.App
 
         public void Notify(int id, Notification notification)
         {
-            Device.Current.LastNotificationIntent = notification.ContentIntent;
+            Device.Current.LastNotification = notification;
             Device.Current.Record("notification", notification.Title + ": " + notification.Text + " | " + string.Join(" | ", notification.Lines.Select(l => l.TrimEnd())));
         }
     }

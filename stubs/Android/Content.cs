@@ -157,6 +157,7 @@ namespace Android.Content
             if (Data != null) parts.Add(Data.ToString());
             if (Type != null) parts.Add("type=" + Type);
             if (Component != null) parts.Add("component=" + Component.PackageName + "/" + Component.ClassName);
+            if (Package != null) parts.Add("package=" + Package);
             return string.Join(" ", parts) + DescribeExtras();
         }
     }
@@ -287,8 +288,8 @@ namespace Android.Content
 namespace Android.Content.PM
 {
     public enum Permission { Granted = 0, Denied = -1 }
-    public enum ScreenOrientation { Unspecified = -1, Landscape = 0, Portrait = 1 }
-    public enum LaunchMode { Multiple = 0, SingleTop = 1, SingleTask = 2, SingleInstance = 3 }
+    public enum ScreenOrientation { Portrait = 1 }
+    public enum LaunchMode { SingleTask = 2 }
 
     [Flags]
     public enum ConfigChanges { Keyboard = 0x10, KeyboardHidden = 0x20, Orientation = 0x80, ScreenLayout = 0x100, ScreenSize = 0x400 }
@@ -351,7 +352,7 @@ namespace Android.Content.Res
 
     public class Configuration : Java.Lang.Object
     {
-        public Java.Util.Locale Locale { get; } = new Java.Util.Locale("en", "US");
+        public Java.Util.Locale Locale => Device.Current.Locale;
     }
 
     public class Resources : Java.Lang.Object

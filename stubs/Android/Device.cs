@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -28,7 +29,9 @@ namespace Android
         public HashSet<string> RationalePermissions { get; } = new HashSet<string>();
         public string LaunchUri { get; private set; }
         public AlertDialog LastDialog { get; internal set; }
-        public PendingIntent LastNotificationIntent { get; internal set; }
+        internal Notification LastNotification { get; set; }
+        /// <summary>The phone's one locale: the app's resources and its culture calls both see it.</summary>
+        public Java.Util.Locale Locale { get; } = new Java.Util.Locale("en", "US");
 
         public event Action<string> EventRecorded;
         readonly List<string> _events = new List<string>();
@@ -48,6 +51,7 @@ namespace Android
             Directory.CreateDirectory(Path.Combine(DataFolder, "Documents"));
             Environment.SetEnvironmentVariable("HOME", DataFolder);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(DataFolder, ".config"));
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo(Locale.Language + "-" + Locale.Country);
             Current = this;
             Application.Context = new Application();
             _ui = new Thread(Loop) { IsBackground = true, Name = "main" };
@@ -88,13 +92,20 @@ namespace Android
                 }
                 catch (Exception e)
                 {
-                    Record("crash", e.GetType().Name + ": " + e.Message);
+                    Crash(e);
                 }
                 finally
                 {
                     Interlocked.Decrement(ref _busy);
                 }
             }
+        }
+
+        /// <summary>An exception the app does not catch: the runtime raises it to the app's handlers, then it is recorded.</summary>
+        void Crash(Exception e)
+        {
+            Runtime.AndroidEnvironment.Raise(e);
+            Record("crash", e.GetType().Name + ": " + e.Message);
         }
 
         public bool IsUiThread => Thread.CurrentThread == _ui;
@@ -194,12 +205,18 @@ namespace Android
 
         public void Back() => Post(() => TopActivity?.OnBackPressed());
 
-        /// <summary>Ends the app's run: every activity goes, the process (this one) stays.</summary>
+        /// <summary>
+        /// Ends the app's run as a process end does: every activity goes, and no static field of the
+        /// app holds one any more; the process (this one) stays.
+        /// </summary>
         public void Exit(int status)
         {
             Record("exit", status.ToString());
             foreach (var a in RunningActivities())
                 a.PerformFinish(false);
+            foreach (var field in App.GetTypes().SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)))
+                if (typeof(Activity).IsAssignableFrom(field.FieldType))
+                    field.SetValue(null, null);
         }
         #endregion
 
@@ -237,12 +254,18 @@ namespace Android
             System.Threading.Tasks.Task.Run(() =>
             {
                 try { service.OnMessageReceived(message); }
-                catch (Exception e) { Record("crash", e.GetType().Name + ": " + e.Message); }
+                catch (Exception e) { Crash(e); }
             });
         }
 
-        /// <summary>The user taps the last notification.</summary>
-        public void TapNotification() => Post(() => LastNotificationIntent?.Send());
+        /// <summary>The user taps the last notification; one set to cancel itself is gone then.</summary>
+        public void TapNotification() => Post(() =>
+        {
+            var notification = LastNotification;
+            if (notification?.AutoCancel == true)
+                LastNotification = null;
+            notification?.ContentIntent?.Send();
+        });
         #endregion
 
         #region Web views

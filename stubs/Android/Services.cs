@@ -8,11 +8,6 @@ using Android;
 using Android.App;
 using Android.Content;
 
-namespace Firebase
-{
-    public class FirebaseApp : Java.Lang.Object { }
-}
-
 namespace Firebase.Iid
 {
     public class FirebaseInstanceId : Java.Lang.Object

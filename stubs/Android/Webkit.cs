@@ -11,8 +11,8 @@ using Android.Views;
 
 namespace Android.Webkit
 {
-    public enum CacheModes { Default = -1, NoCache = 2 }
-    public enum ClientError { Unknown = -1, HostLookup = -2, FileNotFound = -14 }
+    public enum CacheModes { NoCache = 2 }
+    public enum ClientError { HostLookup = -2, FileNotFound = -14 }
 
     public interface IValueCallback
     {
@@ -41,8 +41,8 @@ namespace Android.Webkit
 
     public class WebSettings : Java.Lang.Object
     {
-        public enum PluginState { On, Off }
-        public enum LayoutAlgorithm { Normal, SingleColumn }
+        public enum PluginState { On }
+        public enum LayoutAlgorithm { SingleColumn = 1 }
 
         public bool AllowFileAccess { get; set; }
         public bool AllowFileAccessFromFileURLs { get; set; }
