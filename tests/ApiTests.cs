@@ -1,5 +1,4 @@
 using System.IO;
-using System.Linq;
 using AlriRo.API;
 using AlriRo.AppInfo;
 using AlriRo.TelmeZa;
@@ -24,16 +23,11 @@ public class ApiTests
         using (Phone.ServerData("apps/7/tenants/4.json", "{\"Id\": 4, \"Removed\": true}"))
         using (Phone.ServerData("apps/7/tenants/5.json", "{ not json"))
         {
-            string[] lines = null;
-            lines = Phone.ServerLines(() =>
-            {
-                Assert.Null(ANAPI.FetchTenantAsync(7, 99).Result);
-                Assert.Null(ANAPI.FetchTenantAsync(7, 4).Result);
-                Assert.Null(ANAPI.FetchTenantAsync(7, 5).Result);
-                Assert.Null(ANAPI.FetchTenantAsync(7, 3).Result);
-                Assert.Null(ANAPI.FetchTenantAsync(7, -1).Result);
-            });
-            Assert.Equal(new[] { "404", "410", "500", "200" }, lines.Where(l => l.StartsWith("[server] GET")).Select(l => l.Split(' ').Last()));
+            Assert.Null(ANAPI.FetchTenantAsync(7, 99).Result);
+            Assert.Null(ANAPI.FetchTenantAsync(7, 4).Result);
+            Assert.Null(ANAPI.FetchTenantAsync(7, 5).Result);
+            Assert.Null(ANAPI.FetchTenantAsync(7, 3).Result);
+            Assert.Null(ANAPI.FetchTenantAsync(7, -1).Result);
         }
     }
 

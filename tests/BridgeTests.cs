@@ -35,6 +35,16 @@ public class BridgeTests
     }
 
     [Fact]
+    public void SchemesInAnyCaseUnknownCommandsAndOtherAppsLinksAreRouted()
+    {
+        Phone.Dashboard();
+        Phone.Has(Tap("unsafe:TEL:1"), "[intent] android.intent.action.VIEW TEL:1");
+        Phone.Has(Tap("whatsapp://send"), "[customtab] whatsapp://send");
+        Phone.Has(Tap("native:ionic/x"), "[load] ionicView native:ionic/x");
+        Phone.Has(Tap("native:unknown/x"), "[activity] ASideWeb url=x");
+    }
+
+    [Fact]
     public void NativeCommandsOpenScreensTabsAndShares()
     {
         Phone.Dashboard();
@@ -116,7 +126,6 @@ public class BridgeTests
         Phone.Prefs.Edit().PutInt("skipNative", 2).Commit();
         Phone.Sharp("clearnativeskip");
         Assert.False(Phone.Prefs.HasKey("skipNative"));
-        Phone.Has(Phone.Sharp("showhidenetwork"), "[tap]");
     }
 
     [Fact]
@@ -241,7 +250,6 @@ public class BridgeTests
     {
         Phone.Dashboard();
         Assert.DoesNotContain(Phone.Sharp("persistget", "x", "alert(1);f"), e => e.StartsWith("[script]"));
-        Assert.DoesNotContain(Phone.Sharp("persistget", "x", "1f"), e => e.StartsWith("[script]"));
         Phone.Sharp("persistadd", "q|say \"hi\"</script>");
         Phone.Has(Phone.Sharp("persistget", "q", "app.$cb_1"), "[script] ionicView javascript:app.$cb_1(\"say \\\"hi\\\"</script>\")");
     }

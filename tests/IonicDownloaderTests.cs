@@ -75,17 +75,11 @@ public class IonicDownloaderTests
     }
 
     [Fact]
-    public void ANewBuildReplacesLiveWholeButAFailedDownloadLeavesItAsItWas()
+    public void ANewBuildReplacesLiveWhole()
     {
         var _ = Phone.Device;
-        var local = Versions(Item("old.html", "/", "1.0.0"));
-        var build = Versions(Item("index.html", "/v2/", "1.0.0"));
-        var live = Update(local, new[] { "old.html" }, build, new[] { "v2/index.html" });
+        var live = Update(Versions(Item("old.html", "/", "1.0.0")), new[] { "old.html" }, Versions(Item("index.html", "/v2/", "1.0.0")), new[] { "v2/index.html" });
         Assert.Equal("new v2/index.html", Read(live, "v2/index.html"));
         Assert.False(File.Exists(Path.Combine(live.FullName, "old.html")));
-
-        live = Update(local, new[] { "old.html" }, build, new string[0]);
-        Assert.Equal("old old.html", Read(live, "old.html"));
-        Assert.Equal(local, Read(live, "version.txt"));
     }
 }

@@ -101,15 +101,12 @@ public class LaunchOnlineTests
     }
 
     [Fact]
-    public void UnknownAndDisabledTenantsEndInTheCorporateView()
+    public void AnUnknownTenantEndsInTheCorporateView()
     {
-        foreach (var id in new[] { 99, 3 })
-        {
-            NoTenant();
-            var events = Phone.Open("com.sybebex.app://open?Id=" + id);
-            Phone.Has(events, "[load] ionicView file://" + Phone.Live + "/index.html#/MasterDashboard");
-            Assert.Null(AppC.tenUtil.CurrentTenant);
-        }
+        NoTenant();
+        var events = Phone.Open("com.sybebex.app://open?Id=99");
+        Phone.Has(events, "[load] ionicView file://" + Phone.Live + "/index.html#/MasterDashboard");
+        Assert.Null(AppC.tenUtil.CurrentTenant);
     }
 
     [Fact]

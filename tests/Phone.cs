@@ -105,9 +105,11 @@ static class Phone
     /// <summary>Runs SQL on the app's database, its tables made first as the app makes them.</summary>
     public static void Sql(string statement, params object[] args)
     {
-        var work = new AlriRo.TelmeZa.TelmeZaUnitOfWork();
-        var tables = new object[] { work.Tenant, work.ApiCall, work.FileManager };
-        new SQLite.SQLiteConnection(Path.Combine(Home, "zalvemex.db")).Execute(statement, args);
+        var db = new SQLite.SQLiteConnection(Path.Combine(Home, "zalvemex.db"));
+        db.CreateTable<AlriRo.TelmeZa.Tables.Tenant>();
+        db.CreateTable<AlriRo.TelmeZa.Tables.ApiCall>();
+        db.CreateTable<AlriRo.TelmeZa.Tables.FileManager>();
+        db.Execute(statement, args);
     }
 
     public static void Forget(string key) => Prefs.Edit().RemoveKey(key).Commit();

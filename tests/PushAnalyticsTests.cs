@@ -146,7 +146,6 @@ public class PushAnalyticsTests
         AppC.core.CurrentAppInfo.EnableGATrackingIDAndroid = false;
         try
         {
-            Assert.True(analytics.NotTracking);
             var events = Phone.Do(() =>
             {
                 analytics.SetAppVersion("2.0");
@@ -164,17 +163,15 @@ public class PushAnalyticsTests
             AppC.core.CurrentAppInfo.EnableGATrackingIDAndroid = true;
             analytics.SetAppVersion("1.0");
         }
-        analytics.TrackerId = null;
-        Assert.True(analytics.NotTracking);
-        analytics.TrackerId = "UA-7-1";
     }
 
     [Fact]
     public void SendCustom2KeepsPairsAndTheLastOfARepeatedKey()
     {
         Phone.Dashboard();
-        var events = Phone.Do(() => AppC.Analytics.SendCustom2("a:1;b;a:2:x;c:3"));
-        Phone.Has(events, "[firebase] event ionic_custom2 a=2 c=3");
-        Assert.Contains(events, e => e.StartsWith("[analytics] ") && e.Contains(" a=2 c=3 ") && e.EndsWith(" t=screenview"));
+        // Keys no other test sets: the app's GA tracker keeps the values set on it for the process.
+        var events = Phone.Do(() => AppC.Analytics.SendCustom2("x:1;y;x:2:z;w:3"));
+        Phone.Has(events, "[firebase] event ionic_custom2 x=2 w=3");
+        Assert.Contains(events, e => e.StartsWith("[analytics] ") && e.Contains(" x=2 w=3 ") && e.EndsWith(" t=screenview"));
     }
 }

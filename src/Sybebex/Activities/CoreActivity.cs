@@ -180,7 +180,7 @@ namespace Sybebex.Activities
                 {
                     var activityType = AppC.tenUtil.CurrentTenant == null || AppC.core.CurrentAppInfo.EnableTenantIonic
                         ? typeof(MainActivity)
-                        : typeof(BSideWeb);
+                        : typeof(Activities.BSideWeb);
 
 
                     var type = activityType.Name;
@@ -198,7 +198,7 @@ namespace Sybebex.Activities
                         if (activityType == typeof(MainActivity) &&
                             !string.IsNullOrWhiteSpace(customUrl))
                         {
-                            var intent = new Android.Content.Intent(this, typeof(ASideWeb));
+                            var intent = new Android.Content.Intent(this, typeof(Activities.ASideWeb));
                             intent.PutExtra("url", customUrl);
                             this.StartActivity(intent);
                             V("!!!-- START : [customURL] Loading " + customUrl + " -- !!");

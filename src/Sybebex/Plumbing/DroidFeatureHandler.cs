@@ -472,6 +472,11 @@ namespace Sybebex.Plumbing
             }
         }
 
+        internal override void ExternalAuth(string value)
+        {
+            AuthExternal(value);
+        }
+
         #endregion Utility
 
         #region Android sharp commands
@@ -910,8 +915,6 @@ namespace Sybebex.Plumbing
                 Main.ShowHideNetwork();
             }
         }
-
-        internal override void ExternalAuth(string value) => AuthExternal(value);
 
         void AuthExternal(string data)
         {

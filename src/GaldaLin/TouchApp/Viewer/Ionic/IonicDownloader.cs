@@ -66,6 +66,10 @@ namespace GaldaLin.TouchApp.Viewer.Ionic
                     return;
                 }
 
+                //this is any entirely new app being downloaded and we need to delete the current installation
+                if (isNewCode == true && _liveFolder.Exists)
+                    _liveFolder.Delete(true);
+
                 this._totalDownloadCount = updatables.Count;
                 var noError = false;
                 foreach (var file in updatables)
@@ -92,10 +96,6 @@ namespace GaldaLin.TouchApp.Viewer.Ionic
                     _tempFolder.Delete(true);
                     return;
                 }
-
-                //this is any entirely new app being downloaded and we need to delete the current installation
-                if (isNewCode == true && _liveFolder.Exists)
-                    _liveFolder.Delete(true);
 
                 showMessage("Updating local files...");
 
