@@ -22,6 +22,9 @@ static class Phone
 
     static Device Create()
     {
+        // The app blocks pool threads (Task.WaitAll, .Result); with a pool this small its HTTP
+        // continuations would wait for the pool to grow, a pause that idle detection takes for quiet.
+        ThreadPool.SetMinThreads(16, 16);
         Root = Path.Combine(Path.GetTempPath(), "sybebex-tests-" + Guid.NewGuid().ToString("N"));
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
