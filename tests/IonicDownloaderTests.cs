@@ -81,5 +81,8 @@ public class IonicDownloaderTests
         var live = Update(Versions(Item("old.html", "/", "1.0.0")), new[] { "old.html" }, Versions(Item("index.html", "/v2/", "1.0.0")), new[] { "v2/index.html" });
         Assert.Equal("new v2/index.html", Read(live, "v2/index.html"));
         Assert.False(File.Exists(Path.Combine(live.FullName, "old.html")));
+
+        var failed = Update(Versions(Item("old.html", "/", "1.0.0")), new[] { "old.html" }, Versions(Item("index.html", "/v3/", "1.0.0")), new string[0]);
+        Assert.Equal("old old.html", Read(failed, "old.html"));
     }
 }

@@ -49,7 +49,11 @@ namespace GaldaLin.TouchApp.Viewer.Ionic
                 this._totalDownloadCount = 1;
                 this._currentDownloadCount = 1;
 
-                await TryDownload(_serverVersionLoc, _tempFolder, progressReporter, client, dataBuffer, size);
+                if (!await TryDownload(_serverVersionLoc, _tempFolder, progressReporter, client, dataBuffer, size))
+                {
+                    showMessage("Failed to update app...");
+                    return;
+                }
 
                 showMessage("Checking file version...");
 
@@ -66,11 +70,8 @@ namespace GaldaLin.TouchApp.Viewer.Ionic
                     return;
                 }
 
-                //this is any entirely new app being downloaded and we need to delete the current installation
-                if (isNewCode == true && _liveFolder.Exists)
-                    _liveFolder.Delete(true);
-
                 this._totalDownloadCount = updatables.Count;
+                this._currentDownloadCount = 0;
                 var noError = false;
                 foreach (var file in updatables)
                 {
@@ -98,6 +99,10 @@ namespace GaldaLin.TouchApp.Viewer.Ionic
                 }
 
                 showMessage("Updating local files...");
+
+                //this is any entirely new app being downloaded and we need to delete the current installation
+                if (isNewCode == true && _liveFolder.Exists)
+                    _liveFolder.Delete(true);
 
                 if (!_liveFolder.Exists)
                     _liveFolder.Create();
@@ -168,7 +173,7 @@ namespace GaldaLin.TouchApp.Viewer.Ionic
 
             void showMessage(string message, string fileName = null, int total = -1, int pos = -1)
             {
-                TraceLog.Verbose(TAG, $"!!!-- {message}");
+                TraceLog.Verbose(TAG, "!!!-- {0}", message);
                 DownloadBytesProgress args;
                 if (total == -1)
                     args = new DownloadBytesProgress((fileName ?? string.Empty), 0, 0, message, 1, 1);
@@ -345,7 +350,7 @@ namespace GaldaLin.TouchApp.Viewer.Ionic
                 var uri = new Uri(fileUrl + "?v=" + badCaching);
                 var fileName = Path.GetFileName(uri.LocalPath);
                 string displayName = (fileName.Length > 12 ? fileName.Substring(0, 12) + "..." : fileName);
-                var response = await client.GetAsync(uri, HttpCompletionOption.ResponseHeadersRead)
+                using var response = await client.GetAsync(uri, HttpCompletionOption.ResponseHeadersRead)
                         .ConfigureAwait(false);
 
                 if (!response.IsSuccessStatusCode)
@@ -355,7 +360,7 @@ namespace GaldaLin.TouchApp.Viewer.Ionic
                 }
 
                 if (response.StatusCode != HttpStatusCode.OK) return true;
-                var totalBytes = int.Parse(response.Content.Headers.GetValues("Content-Length").First());
+                var totalBytes = (int)(response.Content.Headers.ContentLength ?? 0);
                 
                 if(!string.IsNullOrWhiteSpace(saveAs))
                     fileName = saveAs;
