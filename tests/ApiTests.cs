@@ -54,6 +54,7 @@ public class ApiTests
         AppC.tenUtil.UpdateCurrentTenant().Wait();
 
         Assert.Equal("Harbour Street Market", AppC.tenUtil.CurrentTenant.Name);
+        Assert.True(AppC.tenUtil.CurrentTenant.Notify);
     }
 
     [Fact]
@@ -61,12 +62,18 @@ public class ApiTests
     {
         Phone.Open();
         var saved = Path.Combine(AppC.core.DataPath, "appinfo.xml");
+        var info = File.ReadAllText(Phone.ServerFile("apps/7/appinfo.json")).Replace("\"Name\"", "\"IsActive\": true, \"Name\"");
+        using (Phone.ServerData("apps/7/appinfo.json", info))
+            AppC.core.UpdateAppInfo();
+        Assert.True(new DroidCore().CurrentAppInfo.IsActive);
         Assert.Equal("Store", new DroidCore().CurrentAppInfo.TenantHeaderAppAlias);
         var copy = File.ReadAllText(saved);
         File.Delete(saved);
         try
         {
             Assert.Null(new DroidCore().CurrentAppInfo.TenantHeaderAppAlias);
+            Assert.Equal(7, new DroidCore().CurrentAppInfo.AppId);
+            File.WriteAllText(saved, "<AppInfo version=");
             Assert.Equal(7, new DroidCore().CurrentAppInfo.AppId);
         }
         finally

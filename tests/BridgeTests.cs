@@ -1,5 +1,9 @@
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using AlriRo.AppInfo;
 using AlriRo.TelmeZa;
 using Newtonsoft.Json;
@@ -89,6 +93,24 @@ public class BridgeTests
         Assert.Single(expired, l => l.Contains("GET /apps/7/tenants/2"));
         var endPoint = Phone.Url("apps/7/tenants/2");
         Assert.Single(new TelmeZaUnitOfWork().ApiCall.Find(a => a.EndPoint == endPoint));
+
+        // Another host answers without the app's token.
+        var other = new TcpListener(IPAddress.Loopback, 0);
+        other.Start();
+        var head = Task.Run(() =>
+        {
+            using var client = other.AcceptTcpClient();
+            var buffer = new byte[4096];
+            var text = Encoding.ASCII.GetString(buffer, 0, client.GetStream().Read(buffer, 0, buffer.Length));
+            client.GetStream().Write(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 2\r\nConnection: close\r\n\r\n{}"));
+            return text;
+        });
+        var url = "http://127.0.0.1:" + ((IPEndPoint)other.LocalEndpoint).Port + "/x";
+        Phone.Has(Call("native:anrequest/" + JsonConvert.SerializeObject(new { Url = url, Method = "GET", Data = "", OnSuccess = "ok", OnError = "bad" })), "[script] ionicView javascript:ok(");
+        Assert.True(head.Wait(5000));
+        other.Stop();
+        Assert.StartsWith("GET /x", head.Result);
+        Assert.DoesNotContain("Authorization", head.Result);
     }
 
     [Fact]
@@ -101,6 +123,9 @@ public class BridgeTests
         Phone.Has(Tap(Sql("EXEC_NON_QUERY", "UPDATE Tenant SET Description = ? WHERE Id = ?", new object[] { "Fish", 1 })), "[script] ionicView javascript:rows(\"");
         Phone.Has(Tap(Sql("EXEC_QUERY", "SELECT DISTINCT Id, Description FROM Tenant WHERE Id = 1")), "[script] ionicView javascript:rows(\"[{\\\"Id\\\":\\\"1\\\",\\\"Description\\\":\\\"Fish\\\"}]\")");
         Phone.Has(Tap(Sql("EXEC_SCALAR", "SELECT 1")), "[script] ionicView javascript:rows(\"TelmeZaUnitOfWork: Method was not supported by the worker.\")");
+        Phone.Has(Tap("native:telmeza/}"), "[log] E/ANBridge: Unexpected: JsonReaderException in TelmeZaCaller");
+        new TelmeZaUnitOfWork().Tenant.TryExec("EXEC_SCALAR", "SELECT COUNT(*) FROM Tenant WHERE Id = ?", new object[] { 1 }, out var count);
+        Assert.Equal("\"1\"", count);
     }
 
     [Fact]
@@ -168,6 +193,11 @@ public class BridgeTests
         Phone.Has(Phone.Sharp("currenttenant", "", "ct"), "[script] ionicView javascript:ct(\"{\\\"id\\\":2,");
         Phone.Has(Phone.Sharp("deletefavorite", "1", "del"), "[script] ionicView javascript:del(\"SUCCESS!!!!\")");
         Assert.Equal("2,", Phone.Prefs.GetString("Favorite Tenants", null));
+        Phone.Prefs.Edit().PutString("Favorite Tenants", "12,112,").Commit();
+        Phone.Sharp("deletefavorite", "12", "del");
+        Assert.Equal("112,", Phone.Prefs.GetString("Favorite Tenants", null));
+        Phone.Forget("Favorite Tenants");
+        Phone.Has(Phone.Sharp("deletefavorite", "12", "del"), "[script] ionicView javascript:del(\"SUCCESS!!!!\")");
 
         events = Phone.Watch();
         Phone.Sharp("bsideflip", "99", "flip");

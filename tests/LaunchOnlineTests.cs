@@ -118,10 +118,13 @@ public class LaunchOnlineTests
         Phone.Has(Phone.Open(), "[load] ionicView file://" + Phone.Live + "/index.html#/TenantDashboard");
         Assert.Equal(2, Phone.Prefs.GetInt("current tenant", 0));
 
+        // A second row for the tenant, as a launch of an earlier version stored it.
+        Phone.Sql("INSERT INTO Tenant (Id, Notify) VALUES (2, 1)");
         using (Phone.ServerData("apps/7/tenants/2.json", null))
             Phone.Has(Phone.Open(), "[load] ionicView file://" + Phone.Live + "/index.html#/MasterDashboard");
         Assert.False(Phone.Prefs.HasKey("current tenant"));
-        Assert.False(new TelmeZaUnitOfWork().Tenant.Get(t => t.Id == 2).Notify);
+        Assert.DoesNotContain(new TelmeZaUnitOfWork().Tenant.Find(t => t.Id == 2), t => t.Notify);
+        Phone.Sql("DELETE FROM Tenant WHERE Id = 2 AND Name IS NULL");
     }
 
     [Fact]
@@ -133,6 +136,11 @@ public class LaunchOnlineTests
         Phone.Sql("DELETE FROM FileManager");
         var splash = Path.Combine(Phone.Home, "1", "TenantSplashImage");
         File.Delete(splash);
+        // A splash the server does not have is not recorded as downloaded.
+        File.Move(Phone.ServerFile("images/splash-1.png"), Phone.ServerFile("images/splash-1.bak"));
+        try { Phone.Open("com.sybebex.app://open?Id=1"); }
+        finally { File.Move(Phone.ServerFile("images/splash-1.bak"), Phone.ServerFile("images/splash-1.png")); }
+        Assert.False(File.Exists(splash));
         string[] events = null;
         var first = Phone.ServerLines(() =>
         {

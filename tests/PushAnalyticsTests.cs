@@ -138,11 +138,12 @@ public class PushAnalyticsTests
     }
 
     [Fact]
-    public void WithTrackingOffOnlyTheAnTrackerHasVersionEventsAndPushes()
+    public void WithTrackingOffTheAppsTrackerGetsNoHitAndTheOthersGetThemAll()
     {
         Phone.Dashboard();
         var analytics = AppC.Analytics;
         analytics.TrackerId = "UA-7-1";
+        Assert.Equal("UA-7-1", new Sybebex.DroidAnalytics().TrackerId);
         AppC.core.CurrentAppInfo.EnableGATrackingIDAndroid = false;
         try
         {
@@ -152,11 +153,15 @@ public class PushAnalyticsTests
                 analytics.SendEvent("Cat", "Off");
                 analytics.PushNotification("Push", "Off");
                 analytics.SendEvent("Cat", "Off");
+                analytics.SendScreenView("Off");
+                analytics.SendCustom2("off:1");
             });
             Phone.Hit(events, "YOUR_AN_TRACKING_ID", "t=event ec=Cat ea=Off");
             Phone.Hit(events, "YOUR_AN_TRACKING_ID", "t=event ec=Push ea=Off");
             Assert.Contains(events, e => e.StartsWith("[analytics] YOUR_AN_TRACKING_ID av=2.0 "));
-            Assert.DoesNotContain(events, e => e.StartsWith("[analytics] UA-7-1") || e.StartsWith("[firebase]"));
+            Phone.Has(events, "[firebase] event screen_event action=Off category=Cat");
+            Phone.Has(events, "[firebase] event push_event action=Off category=Push");
+            Assert.DoesNotContain(events, e => e.StartsWith("[analytics] UA-7-1"));
         }
         finally
         {
@@ -169,9 +174,10 @@ public class PushAnalyticsTests
     public void SendCustom2KeepsPairsAndTheLastOfARepeatedKey()
     {
         Phone.Dashboard();
+        AppC.Analytics.TrackerId = "UA-7-1";
         // Keys no other test sets: the app's GA tracker keeps the values set on it for the process.
         var events = Phone.Do(() => AppC.Analytics.SendCustom2("x:1;y;x:2:z;w:3"));
         Phone.Has(events, "[firebase] event ionic_custom2 x=2 w=3");
-        Assert.Contains(events, e => e.StartsWith("[analytics] ") && e.Contains(" x=2 w=3 ") && e.EndsWith(" t=screenview"));
+        Assert.Contains(events, e => e.StartsWith("[analytics] UA-7-1 ") && e.Contains(" x=2 w=3 ") && e.EndsWith(" t=screenview"));
     }
 }

@@ -15,7 +15,7 @@ public class RuleTests
         Assert.Equal("a b", uri.Data);
         Assert.Equal("x@y.z", uri.QueryValues["email"]);
         Assert.Null(uri.QueryValues["prompt"]);
-        Assert.Equal("native:camera/a%20b?email=x@y.z&prompt=", uri.ToString());
+        Assert.Equal("native:camera/a%20b?email=x%40y.z&prompt=", uri.ToString());
 
         var plain = FooterNativeUri.Parse("native:browse/http://a.example.com/?q=1");
         Assert.Equal("http://a.example.com/?q=1", plain.Data);

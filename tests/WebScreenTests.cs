@@ -10,7 +10,7 @@ public class WebScreenTests
 {
     static string[] Tap(string view, string url = null) => Phone.Do(() => Phone.Device.Tap(url, view));
 
-    static string[] Start(Intent intent) => Phone.Do(() => Android.App.Application.Context.StartActivity(intent));
+    static string[] Start(Intent intent) => Phone.Do(() => Android.App.Application.Context.StartActivity(intent.AddFlags(ActivityFlags.NewTask)));
 
     static Intent Screen<T>() => new Intent(Android.App.Application.Context, typeof(T));
 
@@ -91,6 +91,16 @@ public class WebScreenTests
         Assert.DoesNotContain(Phone.Do(() => Phone.Device.Post(() => bside.AskForSMSPermssion())), e => e.StartsWith("[permission]") || e.StartsWith("[dialog]"));
         Phone.Device.RationalePermissions.Clear();
         Phone.Device.GrantedPermissions.Clear();
+
+        AppC.core.CurrentAppInfo.ShareContent = null;
+        Phone.Has(Tap("FooterWebView", "native:share"), "[toast] There is nothing to share");
+        AppC.core.UpdateAppInfo();
+
+        // Back before the delayed layout of a screen opened without the dashboard.
+        var early = Phone.Watch();
+        Android.App.Application.Context.StartActivity(Screen<BSideWeb>().PutExtra("NoIonic", true).AddFlags(ActivityFlags.NewTask));
+        Phone.Device.Back();
+        Phone.Has(Phone.Until(early, "[text] tenantName"), "[toast] Press back again to close");
     }
 
     [Fact]
@@ -149,13 +159,17 @@ public class WebScreenTests
         Phone.Has(events, "[view] IonicProgFrame Gone");
         Phone.Has(Tap("ionicView", "sms:5550101"), "[intent] android.intent.action.SENDTO smsto:");
         Phone.Has(Tap("ionicView", "native:browse/www.example.org"), "[customtab] www.example.org");
+        Tap("ionicView", "native:externalauth/{\"url\":\"https://signin.example/login\"}");
+        Assert.False(Phone.Prefs.HasKey("authprocess"));
         Phone.Has(Tap("ionicView", "native:close"), "[finish] SettingsWeb");
         Phone.Has(Start(Screen<SettingsWeb>().PutExtra("url", "https://s.example.com/")), "[load] ionicView https://s.example.com/");
         Phone.Device.Back();
 
         Phone.Do(() => Phone.Device.Tap("native:settings"));
-        Phone.Has(Phone.Sharp("bsideflip", "2", "flip"), "[activity] BSideWeb");
-        Tap("tenantIcon");
+        var flipped = Phone.Sharp("bsideflip", "2", "flip");
+        Phone.Has(flipped, "[activity] BSideWeb");
+        Phone.Has(flipped, "[finish] MainActivity");
+        Tap("settingsButton");
 
         Phone.Forget("Flipped");
         Phone.Has(Phone.Sharp("asideflip"), "[transition] slide_reverse_foward_in slide_reverse_foward_out");

@@ -25,7 +25,7 @@ namespace AlriRo
         public ANBridge(string jwt, string dbPath)
         {
             this._jwtToken = jwt;
-            _unitOfWork = new TelmeZaUnitOfWork();
+            _unitOfWork = new TelmeZaUnitOfWork(dbPath);
             RegisterBaseFeatures();
         }
 
@@ -79,7 +79,7 @@ namespace AlriRo
             }
 
             var request = this.GetRequest(value);
-            var customCommandFound = _nativeEvents.TryGetValue(request.Action, out Func<object, object> commandMap);
+            var customCommandFound = _nativeEvents.TryGetValue(request.Action.ToLower(), out Func<object, object> commandMap);
             if (!customCommandFound)
             {
                 if (value.StartsWith("native:"))
@@ -296,10 +296,12 @@ namespace AlriRo
 
             try
             {
-                var client = new HttpClient();
+                using var client = new HttpClient();
                 client.DefaultRequestHeaders.Accept.Clear();
                 client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", this._jwtToken);
+                // The app's token goes only to the app's own API.
+                if (baseUrl.GetLeftPart(UriPartial.Authority) == new Uri(AppInfo.AppC.core.BuildInfoData.APIv2Url).GetLeftPart(UriPartial.Authority))
+                    client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", this._jwtToken);
                 var method = request.Method.ToLower();
                 var content = string.Empty;
                 var statusCode = HttpStatusCode.Gone;
@@ -359,16 +361,17 @@ namespace AlriRo
 
         internal virtual void TelmeZaCaller(string value)
         {
-            var request = JsonConvert.DeserializeObject<TelmeZa.Helpers.TelmeZaRequest>(value);
+            TelmeZa.Helpers.TelmeZaRequest request = null;
             try
             {
+                request = JsonConvert.DeserializeObject<TelmeZa.Helpers.TelmeZaRequest>(value);
                 string result = "";
                 _unitOfWork.TryExecute(request, out result);
                 this.SharpCallback(request.Callback, result);
             }
             catch (Exception ex)
             {
-                this.SharpCallback(request.Callback, ex.Message);
+                this.SharpCallback(request?.Callback, ex.Message);
                 TraceLog.Unexpected(TAG, ex, "TelmeZaCaller");
             }
         }

@@ -43,7 +43,7 @@ namespace AlriRo
                     return;
                 }
 
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
 
                 using (HttpResponseMessage response = await client.GetAsync(url, HttpCompletionOption.ResponseHeadersRead).ConfigureAwait(false))
                 {
@@ -54,11 +54,14 @@ namespace AlriRo
                             await response.Content.CopyToAsync(dest).ConfigureAwait(false);
                         }
                     }
+                    else
+                        return;
                 }
             }
             catch(Exception e)
             {
                 TraceLog.Unexpected(TAG, e, nameof(DownloadFile));
+                return;
             }
 
             work.FileManager.InsertOrReplace(new FileManager
@@ -77,7 +80,7 @@ namespace AlriRo
         public Bitmap OpenImage(Expression<Func<FileManager,bool>> file)
         {
             var fileManager = work.FileManager.Get(file);
-            return BitmapFactory.DecodeFile(fileManager.FileLoc);
+            return BitmapFactory.DecodeFile(fileManager?.FileLoc);
         }
 
     }

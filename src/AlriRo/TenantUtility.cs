@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using AlriRo.TelmeZa;
 using AlriRo.TelmeZa.Tables;
@@ -60,6 +61,7 @@ namespace AlriRo
             {
                 if (updatedT != null)
                 {
+                    updatedT.Notify = tenant.Notify;
                     var uow = new TelmeZaUnitOfWork();
                     uow.Tenant.InsertOrReplace(updatedT);
                 }
@@ -119,12 +121,11 @@ namespace AlriRo
         public void UnsubscribeTenant(int tenantId)
         {
             var uow = new TelmeZaUnitOfWork();
-            var tenant = uow.Tenant.Get(a => a.Id == tenantId);
-            if (tenant == null)
-                return;
-
-            tenant.Notify = false;
-            uow.Tenant.InsertOrReplace(tenant);
+            foreach (var tenant in uow.Tenant.Find(a => a.Id == tenantId).ToList())
+            {
+                tenant.Notify = false;
+                uow.Tenant.InsertOrReplace(tenant);
+            }
         }
 
         public IEnumerable<string> NotifyList()

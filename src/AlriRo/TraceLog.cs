@@ -63,7 +63,7 @@ namespace AlriRo
                                                                string.IsNullOrWhiteSpace(methodName) ? null : " in ",
                                                                methodName);            
 
-            TraceError(tag, e.ToString());
+            TraceError(tag, "{0}", e.ToString());
         }
 
         private static void UnhandledException(object sender, RaiseThrowableEventArgs args)

@@ -27,11 +27,10 @@ namespace Sybebex
         private const string TAG = "DroidAnalytics";
 
         /// <summary>
-        /// Static while _trackerId is per-instance, so a new instance sees the flag already set and
-        /// returns its own null _trackerId instead of reading the app info again.
+        /// Static as _trackerId is, so every instance reads the app info once between them.
         /// </summary>
         private static bool _setTrackerId = false;
-        private string _trackerId;
+        private static string _trackerId;
 
         private static Tracker _gaTracker;
         private static FirebaseAnalytics _firebase;
@@ -71,11 +70,11 @@ namespace Sybebex
         {
             get
             {
+                // Null while NotTracking, so callers that test for null send no hits to it.
+                if (NotTracking)
+                    return null;
                 if (_gaTracker == null)
                 {
-                    // The tracker is built even when NotTracking is true, so callers that test
-                    // only for null still send hits to this tracker with whatever id TrackerId
-                    // holds.
                     TraceLog.TraceDebug(TAG, "Creating GATracker with Id: {0}", TrackerId);
                     GoogleAnalytics instance = GoogleAnalytics.GetInstance(Application.Context);
                     // DISPATCH_TIME is in seconds, so queued hits go out every 300 seconds, or 5
@@ -128,9 +127,8 @@ namespace Sybebex
 
         public bool NotTracking
         {
-            // True when tracking is switched off for Android or no id is set. Only SetAppVersion,
-            // SendEvent and PushNotification check it; the other Send methods reach GATracker
-            // whatever this returns.
+            // True when tracking is switched off for Android or no id is set. GATracker is then
+            // null.
             get { return !AppInfo.AppC.core.CurrentAppInfo.EnableGATrackingIDAndroid || string.IsNullOrWhiteSpace(TrackerId); }
         }
 
@@ -173,9 +171,11 @@ namespace Sybebex
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void SendError<T>(ErrorBuilder error, [CallerMemberName]string methodName="")
         {
-            // Skips this method's own frame. Frame 1 is the direct caller, which is the public
-            // SendError overload when that is the entry point.
+            // Skips this method's own frame. Frame 1 is the direct caller, or the public SendError
+            // overload when that is the entry point, whose caller is one frame further.
             StackFrame frame = new StackFrame(1, false);
+            if (frame.GetMethod()?.Name == nameof(SendError) && frame.GetMethod().DeclaringType == typeof(DroidAnalytics))
+                frame = new StackFrame(2, false);
 
             string addInfo = string.Format("AppId: {0} Version: {1} ", AppInfo.AppC.core.CurrentAppInfo.AppId, MainActivity.VERSION);
 
@@ -383,14 +383,10 @@ namespace Sybebex
                 ANGATracker.Send(builder.Build());
             }
 
-            // Returns before the Firebase block, so with GA tracking off, events reach only AN and
-            // Firebase gets nothing.
-            if (NotTracking || GATracker == null)
+            if (!NotTracking && GATracker != null)
             {
-                return;
+                GATracker.Send(builder.Build());
             }
-
-            GATracker.Send(builder.Build());
 
            //  Firebase
             var tag = "screen_event";
@@ -449,13 +445,10 @@ namespace Sybebex
                 ANGATracker.Send(builder.Build());
             }
 
-            // As in SendEvent, a push event with GA off is not logged to Firebase either.
-            if (NotTracking || GATracker == null)
+            if (!NotTracking && GATracker != null)
             {
-                return;
+                GATracker.Send(builder.Build());
             }
-
-            GATracker.Send(builder.Build());
 
 
             //Firebase
@@ -525,8 +518,7 @@ namespace Sybebex
 
         /// <summary>
         /// Expects "k1:v1;k2:v2". For "a:1;b;a:2:x", "b" is skipped, the text after a second colon
-        /// is dropped, and the last duplicate wins, giving a = "2". This method does not check
-        /// NotTracking and never sends to AN.
+        /// is dropped, and the last duplicate wins, giving a = "2". This method never sends to AN.
         /// </summary>
         public void SendCustom2(string data)
         {
@@ -555,6 +547,12 @@ namespace Sybebex
             var tag = "ionic_custom2";
 
             FirebaseAnalyticsTracking(tag, dict, dict);
+
+            //SKIP
+            if (GATracker == null)
+            {
+                return;
+            }
 
             foreach (KeyValuePair<string, string> kvp in dict)
             {

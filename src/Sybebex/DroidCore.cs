@@ -27,9 +27,9 @@ namespace Sybebex
         public override BuildInfo LoadBuildInfo()
         {
             // Reads from the APK's assets, so the file must be bundled at build time. The stream
-            // and reader are never disposed. A missing file throws here.
-            Stream stream = Application.Context.Assets.Open("buildinfo.xml");
-            XmlReader xmlReader = XmlReader.Create(stream);
+            // and reader are disposed on return. A missing file throws here.
+            using Stream stream = Application.Context.Assets.Open("buildinfo.xml");
+            using XmlReader xmlReader = XmlReader.Create(stream);
             XmlSerializer serializer = new XmlSerializer(typeof(BuildInfo));
             // Using "as" returns null instead of throwing if the result is not a BuildInfo.
             return serializer.Deserialize(xmlReader) as BuildInfo;
@@ -37,8 +37,8 @@ namespace Sybebex
 
         public override AppInfoXML LoadBundleAppInfo()
         {
-            Stream stream = Application.Context.Assets.Open("appinfo.xml");
-            XmlReader xmlReader = XmlReader.Create(stream);
+            using Stream stream = Application.Context.Assets.Open("appinfo.xml");
+            using XmlReader xmlReader = XmlReader.Create(stream);
             XmlSerializer serializer = new XmlSerializer(typeof(AppInfoXML));
             return serializer.Deserialize(xmlReader) as AppInfoXML;
         }

@@ -231,10 +231,12 @@ namespace Sybebex
 
 		public void SetUpWebview()
 		{
+#if DEBUG
 			if (Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
 			{
 				WebView.SetWebContentsDebuggingEnabled(true);
 			}
+#endif
 
 			handler = new IonicInterceptHandler(this, ionicView);
 
@@ -284,10 +286,14 @@ namespace Sybebex
 			if (subView?.Url == url)
 				return;
 
+			DestroySubView();
+
+#if DEBUG
 			if (Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
 			{
 				WebView.SetWebContentsDebuggingEnabled(true);
 			}
+#endif
 
 			subView = new WebView(ApplicationContext);
 			subView.Settings.JavaScriptEnabled = true;

@@ -263,10 +263,11 @@ namespace Android.App
         public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(context, new[] { intent });
         public static PendingIntent GetActivities(Context context, int requestCode, Intent[] intents, PendingIntentFlags flags) => new PendingIntent(context, intents);
 
+        /// <summary>The system starts it, outside any activity, so always in a new task.</summary>
         internal void Send()
         {
             foreach (var intent in _intents)
-                _context.StartActivity(intent);
+                _context.StartActivity(intent.AddFlags(Content.ActivityFlags.NewTask));
         }
     }
 

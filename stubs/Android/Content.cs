@@ -55,9 +55,14 @@ namespace Android.Content
 
         public ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) => SharedPreferences.Open(name);
 
-        /// <summary>The app's own activities start on the UI thread; other apps' intents are recorded.</summary>
+        /// <summary>
+        /// The app's own activities start on the UI thread; other apps' intents are recorded. As on a
+        /// phone, a context that is not an activity starts one only in a new task.
+        /// </summary>
         public virtual void StartActivity(Intent intent)
         {
+            if (!(this is App.Activity) && !intent.Flags.HasFlag(ActivityFlags.NewTask))
+                throw new Util.AndroidRuntimeException("Calling startActivity() from outside of an Activity context requires the FLAG_ACTIVITY_NEW_TASK flag.");
             if (intent.ComponentType != null)
                 Device.Current.Post(() => Device.Current.Create(intent));
             else

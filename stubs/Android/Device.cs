@@ -191,6 +191,10 @@ namespace Android
             if (intent.Flags.HasFlag(ActivityFlags.ClearTop) && same >= 0)
                 foreach (var a in running.Skip(same))
                     a.PerformFinish(false);
+            // ClearTask with NewTask: every screen of the task goes.
+            if (intent.Flags.HasFlag(ActivityFlags.ClearTask | ActivityFlags.NewTask))
+                foreach (var a in running)
+                    a.PerformFinish(false);
             var activity = (Activity)Activator.CreateInstance(intent.ComponentType);
             activity.Intent = intent;
             lock (Activities) Activities.Add(activity);

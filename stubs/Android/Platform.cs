@@ -132,13 +132,17 @@ namespace Android.Runtime
 
 namespace Android.Util
 {
+    public class AndroidRuntimeException : Exception
+    {
+        public AndroidRuntimeException(string message) : base(message) { }
+    }
+
     public static class Log
     {
         static void Write(string level, string tag, string format, object[] args)
         {
-            string text;
-            try { text = args == null || args.Length == 0 ? format : string.Format(format, args); }
-            catch (FormatException) { text = format; }
+            // As on Android, the text is always formatted with the arguments.
+            var text = string.Format(format, args);
             Device.Current?.Record("log", level + "/" + tag + ": " + text);
         }
 

@@ -22,12 +22,15 @@ namespace Android.Webkit
     public interface IWebResourceRequest
     {
         Net.Uri Url { get; }
+        bool IsForMainFrame { get; }
     }
 
+    /// <summary>A page's own address: the device loads no sub-resources.</summary>
     class WebResourceRequest : IWebResourceRequest
     {
         public WebResourceRequest(string url) { Url = Net.Uri.Parse(url); }
         public Net.Uri Url { get; }
+        public bool IsForMainFrame => true;
     }
 
     public class WebResourceError : Java.Lang.Object

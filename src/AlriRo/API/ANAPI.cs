@@ -24,13 +24,13 @@ namespace AlriRo.API
             HttpClient GetClient()
             {
                 // The handler is added when the client is first built, and it affects every
-                // request in the process. Lazy runs this only once, so it is added once.
+                // request in the process. It is added again only if building the client failed.
                 ServicePointManager.ServerCertificateValidationCallback += (o, certificate, chain, errors) => { return errors == SslPolicyErrors.None; };
 
                 var authInfo = AppC.core.BuildInfoData;
 
-                // Throwing here makes the Lazy cache the exception. Every later use of Client
-                // rethrows it, even after the settings are filled in.
+                // Throwing here leaves the Lazy unset, so a later use of Client tries again once
+                // the settings are filled in.
                 if (string.IsNullOrWhiteSpace(authInfo.APIv2Url) || string.IsNullOrWhiteSpace(authInfo.APIv2Token))
                 {
                     throw new InvalidOperationException("No API Url or Token provided");
@@ -49,7 +49,7 @@ namespace AlriRo.API
                 return client;
             };
 
-            _client = new Lazy<HttpClient>(GetClient);
+            _client = new Lazy<HttpClient>(GetClient, System.Threading.LazyThreadSafetyMode.PublicationOnly);
         }
 
         static HttpClient Client
@@ -152,9 +152,7 @@ namespace AlriRo.API
                         default:
                             TraceLog.Error(TAG, "Got '{0}' when Fetching Tenants for App Id: {1} Tenant Id: {2}", response.StatusCode, appId, tenantId);
                             AppC.Analytics.SendError(ErrorBuilder.New(new Exception(), true).SetTracked(response.StatusCode), TAG, "FetchTenantAsync");
-                            // Other failure codes fall through to deserializing the error body.
-                            // Any failure there is caught below and the method returns null.
-                            break;
+                            return null;
                     }
                 }
 

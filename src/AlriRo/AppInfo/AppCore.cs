@@ -63,11 +63,14 @@ namespace AlriRo.AppInfo
                 {
                     lock(_lock)
                     {
+                        if (_curAppInfo != null)
+                            return _curAppInfo;
                         string appInfo = Path.Combine(DataPath, "appinfo.xml");
                         try
                         {
                             // A saved copy in DataPath takes precedence. The bundled copy is used
-                            // when no file exists or when deserializing yields null.
+                            // when no file exists, when it does not parse or when deserializing
+                            // yields null.
                             if (File.Exists(appInfo))
                             {
                                 using (var fs = File.OpenRead(appInfo))
@@ -85,10 +88,16 @@ namespace AlriRo.AppInfo
                                 _curAppInfo = LoadBundleAppInfo();
                             }
                         }
+                        catch (InvalidOperationException ex)
+                        {
+                            // A malformed saved copy gives way to the bundled one.
+                            TraceLog.Unexpected(TAG, ex, "CurrentAppInfo");
+                            _curAppInfo = LoadBundleAppInfo();
+                        }
                         catch (IOException ex)
                         {
-                            // Only IOException is caught here. _curAppInfo may then stay null, so
-                            // this getter returns null and the next access tries again.
+                            // After an IOException _curAppInfo stays null, so this getter returns
+                            // null and the next access tries again.
                             TraceLog.Unexpected(TAG, ex, "CurrentAppInfo");
                         }
                     }

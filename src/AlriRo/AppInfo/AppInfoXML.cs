@@ -227,9 +227,18 @@ namespace AlriRo.AppInfo
         #endregion
 
         /// <summary>
-        /// The XmlSerializer needs a public parameterless constructor.
+        /// The XmlSerializer needs a public parameterless constructor. It sets each DefaultValue,
+        /// as the serializer leaves out a value equal to it on save.
         /// </summary>
         public AppInfoXML()
-        { }
+        {
+            AppInfoVersion = 1;
+            Orientation = "auto";
+            MobileView = IsActive = EnableZoom = true;
+            DisplayCustomTenantIcon = ShowChooseTenant = true;
+            WebVersion = "0";
+            IsLive = EnableRate = true;
+            AndroidStoreUrl = AppleStoreUrl = SupportEmail = PhoneNumber = Name = "";
+        }
     }
 }

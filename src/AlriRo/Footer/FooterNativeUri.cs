@@ -53,9 +53,8 @@ namespace AlriRo.Footer
 
                 foreach(var item in _queryValues)
                 {
-                    // Keys and values are written without escaping. A value that contains '&' or
-                    // '=' will not parse back to the same pairs.
-                    strB.Append(item.Key).Append('=').Append(item.Value).Append('&');
+                    // Values are escaped, as ParseQueryValues unescapes them.
+                    strB.Append(item.Key).Append('=').Append(Uri.EscapeDataString(item.Value ?? string.Empty)).Append('&');
                 }
 
                 // Drops the trailing '&' left by the loop.

@@ -29,6 +29,12 @@ namespace AlriRo.TelmeZa
             _connection = new SQLiteConnection(path);
         }
 
+        public TelmeZaUnitOfWork(string dbPath)
+        {
+            path = dbPath;
+            _connection = new SQLiteConnection(path);
+        }
+
         public ApiCallSvc ApiCall
         {
             get { return _apiCallSvc ?? (_apiCallSvc = new ApiCallSvc(_connection)); }

@@ -233,7 +233,7 @@ namespace Sybebex.Activities
             {
                 return;
             }
-            if (request.Url.Scheme == "http" || request.Url.Scheme == "https")
+            if (request.IsForMainFrame && (request.Url.Scheme == "http" || request.Url.Scheme == "https"))
             {
                 Main.prevUrl = request.Url.ToString();
             }

@@ -183,7 +183,8 @@ namespace Sybebex.Activities
                 }
                 prevUrl = "";
                 footerView.Reload();
-                footerView.Visibility = ViewStates.Visible;
+                if (footerView.Url != null)
+                    footerView.Visibility = ViewStates.Visible;
             };
         }
 
@@ -324,7 +325,7 @@ namespace Sybebex.Activities
         public override void OnBackPressed()
         {
             //go back webview
-            if (webPageView.CanGoBack())
+            if (webPageView?.CanGoBack() == true)
             {
                 webPageView.GoBack();
             }

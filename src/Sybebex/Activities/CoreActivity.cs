@@ -34,7 +34,7 @@ namespace Sybebex.Activities
         readonly string path = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
         bool _updated = true;
         Task _initTask;
-        List<Task> _tasks = new List<Task>();
+        System.Collections.Concurrent.ConcurrentBag<Task> _tasks = new System.Collections.Concurrent.ConcurrentBag<Task>();
         readonly object _lock = new object();
         bool skipLoadingASide;
         private const string TAG = "BranchIO";
@@ -44,7 +44,7 @@ namespace Sybebex.Activities
         }
         private static void V(string message, params object[] args) 
             => TraceLog.Verbose(TAG, message, args);
-        protected override void OnCreate(Bundle savedInstanceState)
+        protected override async void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
             V("ON Create CoreActivity before is task root");
@@ -86,7 +86,7 @@ namespace Sybebex.Activities
             V("!!!-- START : BRANCH INIT -- !!");
             _tasks.Add(ANTrackingAPI.RegisterANTrackingEvent("sessions", "Android", deviceId, "sessions", "none", "none"));
             BranchInit();
-            Task.WaitAll(_tasks.ToArray());
+            await Task.WhenAll(_tasks.ToArray());
         }
 
         async Task checkForUpdates(bool skipIfNoUpdates = false)
@@ -135,7 +135,7 @@ namespace Sybebex.Activities
                     if (file.Exists)
                         file.Delete();
 
-                    Stream stream = Assets.Open(name);
+                    using Stream stream = Assets.Open(name);
                     using (FileStream dest = File.Create(file.FullName))
                         await stream.CopyToAsync(dest);
                 }
@@ -201,7 +201,7 @@ namespace Sybebex.Activities
                             var intent = new Android.Content.Intent(this, typeof(Activities.ASideWeb));
                             intent.PutExtra("url", customUrl);
                             this.StartActivity(intent);
-                            V("!!!-- START : [customURL] Loading " + customUrl + " -- !!");
+                            V("!!!-- START : [customURL] Loading {0} -- !!", customUrl);
                         }
                         
                     });
@@ -332,7 +332,7 @@ namespace Sybebex.Activities
             if (!IsTaskRoot)
             {
                 this.Finish();
-                _tasks.Add(Task.Run(() => checkForUpdates(true).ConfigureAwait(false)));
+                _tasks.Add(Task.Run(() => checkForUpdates(true)));
                 return;
             }
 
@@ -357,7 +357,7 @@ namespace Sybebex.Activities
             TraceLog.Error(TAG, "Branch.io Error - {0}", error.ErrorMessage);
             //Don't care about branch errors anymore
             TraceLog.Verbose(TAG, "Branch error checking for updates");
-            _tasks.Add(Task.Run(() => checkForUpdates(false).ConfigureAwait(false)));
+            _tasks.Add(Task.Run(() => checkForUpdates(false)));
         }
 
         public void InsertTenant(Tenant t)

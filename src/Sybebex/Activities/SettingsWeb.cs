@@ -62,7 +62,7 @@ namespace Sybebex.Activities
         {
             ionicView.Settings.AllowFileAccess = true;
             ionicView.Settings.AllowFileAccessFromFileURLs = true;
-            ionicView.Settings.AllowUniversalAccessFromFileURLs = true;
+            ionicView.Settings.AllowUniversalAccessFromFileURLs = false;
             ionicView.Settings.JavaScriptEnabled = true;
             ionicView.Settings.JavaScriptCanOpenWindowsAutomatically = true;
             ionicView.Settings.DomStorageEnabled = true;
@@ -90,7 +90,7 @@ namespace Sybebex.Activities
         public void LoadBSide()
         {
             Intent intent = new Intent(this, typeof(BSideWeb));
-            intent.AddFlags(ActivityFlags.ClearTask);
+            intent.AddFlags(ActivityFlags.ClearTask | ActivityFlags.NewTask);
            
             this.StartActivity(intent);
         }

@@ -294,6 +294,7 @@ namespace Sybebex.Plumbing
         {
             var switcher = PersistentLayer.Instance.GetBool("flip", false) ? typeof(BSideWeb) : typeof(ASideWeb);
             var intent = new Intent(Application.Context, switcher).PutExtra("url", "https://www.google.com/maps/place/" + value.Substring("map:".Length));
+            intent.AddFlags(ActivityFlags.NewTask);
             Application.Context.StartActivity(intent);
         }
 
@@ -430,17 +431,17 @@ namespace Sybebex.Plumbing
 
         internal override void LoadBSideWeb()
         {
-            Application.Context.StartActivity(typeof(BSideWeb));
+            Application.Context.StartActivity(new Intent(Application.Context, typeof(BSideWeb)).AddFlags(ActivityFlags.NewTask));
         }
 
         internal override void LoadASideWeb()
         {
-            Application.Context.StartActivity(typeof(ASideWeb));
+            Application.Context.StartActivity(new Intent(Application.Context, typeof(ASideWeb)).AddFlags(ActivityFlags.NewTask));
         }
 
         internal override void LoadSettings()
         {
-            Application.Context.StartActivity(typeof(SettingsWeb));
+            Application.Context.StartActivity(new Intent(Application.Context, typeof(SettingsWeb)).AddFlags(ActivityFlags.NewTask));
         }
 
         internal override void CloseActivity()
@@ -592,7 +593,7 @@ namespace Sybebex.Plumbing
                         Main.PassValueToMain(request.Data);
                         break;
                     case "persistadd":
-                        var splitter = request.Data.Split('|');
+                        var splitter = request.Data.Split(new[] { '|' }, 2);
                         var intent = PersistentLayer.Instance.Edit();
                         intent.PutString($"an-{splitter[0]}", splitter[1]);
                         intent.Commit();
@@ -676,7 +677,7 @@ namespace Sybebex.Plumbing
             {
                 var intent = new Intent(Application.Context, typeof(MainActivity));
                 intent.PutExtra("settingsFlip",true);
-                intent.AddFlags(ActivityFlags.ClearTop);
+                intent.AddFlags(ActivityFlags.ClearTop | ActivityFlags.NewTask);
                 Application.Context.StartActivity(intent);
             }
         }
@@ -687,6 +688,7 @@ namespace Sybebex.Plumbing
 
             var intent = new Intent(Application.Context, typeof(ASideWeb));
             intent.PutExtra("url",url);
+            intent.AddFlags(ActivityFlags.NewTask);
             Application.Context.StartActivity(intent);
         }
 
@@ -754,7 +756,7 @@ namespace Sybebex.Plumbing
             else
             {
                 intent.AddFlags(ActivityFlags.NewTask);
-                Application.Context.StartActivity(Intent.CreateChooser(intent, "Share App"));
+                Application.Context.StartActivity(Intent.CreateChooser(intent, "Share App").AddFlags(ActivityFlags.NewTask));
             }
         }
 
@@ -812,8 +814,8 @@ namespace Sybebex.Plumbing
 
         void DeleteFavorite(string data, string callback)
         {
-            var current = PersistentLayer.Instance.GetString("Favorite Tenants", null);
-            current = current.Replace(data + ",", "");
+            var current = PersistentLayer.Instance.GetString("Favorite Tenants", string.Empty);
+            current = ("," + current).Replace("," + data + ",", ",").Substring(1);
             PersistentLayer.Instance.Edit().PutString("Favorite Tenants", current).Commit();
             SharpCallback(callback,"SUCCESS!!!!");
         }
@@ -925,7 +927,7 @@ namespace Sybebex.Plumbing
             CookieManager cookieManager = CookieManager.Instance;
             cookieManager.RemoveAllCookie();
 
-            if (!open)
+            if (!open && Main != null)
             {
                 anPersistentLayer.Edit().PutInt("authprocess", 1).Commit();
                 Main.CreateNewView(request.url);

@@ -182,7 +182,7 @@ namespace Sybebex.Push
 			var words = pushMessage.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 			var sb = new System.Text.StringBuilder();
 			foreach (var word in words) {
-				if (sb.Length + word.Length > charsPerLine) {
+				if (sb.Length > 0 && sb.Length + word.Length > charsPerLine) {
 					textStyle.AddLine(sb.ToString());
 					sb.Clear();
 				}

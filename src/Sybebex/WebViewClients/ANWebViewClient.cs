@@ -41,20 +41,20 @@ namespace Sybebex.WebViewClients
         public override void OnPageFinished(global::Android.Webkit.WebView view, string url)
         {
             base.OnPageFinished(view, url);
-            Main.resetRefresher();
-            Main.showBack();
+            Main?.resetRefresher();
+            Main?.showBack();
             
         }
 
       
 
         /// <summary>
-        /// Any load error clears the refresh spinner; a failing http or https address is kept in
-        /// prevUrl first.
+        /// Any load error clears the refresh spinner; a failing http or https page address is kept
+        /// in prevUrl first.
         /// </summary>
         public override void OnReceivedError(global::Android.Webkit.WebView view, global::Android.Webkit.IWebResourceRequest request, global::Android.Webkit.WebResourceError error)
         {
-            Main.resetRefresher();
+            Main?.resetRefresher();
 
             // Errors on local file pages stop here, so the offline page failing to load cannot
             // reload itself.
@@ -62,7 +62,7 @@ namespace Sybebex.WebViewClients
             {
                 return;
             }
-            else if (request.Url.Scheme == "http" || request.Url.Scheme == "https")
+            else if (request.IsForMainFrame && (request.Url.Scheme == "http" || request.Url.Scheme == "https"))
             {
                 BSideWeb.prevUrl = request.Url.ToString();
             }
@@ -71,7 +71,7 @@ namespace Sybebex.WebViewClients
             if (!TestConnection())
             {
                 view.LoadUrl("file:///android_asset/baseFiles/Error/NoInternet.html");
-                Main.HideFooter();
+                Main?.HideFooter();
                 return;
             }
 

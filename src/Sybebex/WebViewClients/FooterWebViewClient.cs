@@ -170,7 +170,14 @@ namespace Sybebex.WebViewClients
                                 Intent sms_intent = new Intent(Intent.ActionSendto, sms_uri);
                                 sms_intent.PutExtra("sms_body", smstext);
 
-                                Activity.StartActivity(sms_intent);
+                                try
+                                {
+                                    Activity.StartActivity(sms_intent);
+                                }
+                                catch (ActivityNotFoundException)
+                                {
+                                    Toast.MakeText(view.Context, Application.Context.GetString(Resource.String.sms_not_sent), ToastLength.Long).Show();
+                                }
                             }
                             break;
                         case "share":
@@ -183,8 +190,8 @@ namespace Sybebex.WebViewClients
                             string content = AppC.core.CurrentAppInfo.ShareContent;
                             // Drops the last space-separated word of the share text, e.g. "Get our
                             // app here LINK" becomes "Get our app here "; a null ShareContent
-                            // throws here.
-                            var strs = content.Split(' ');
+                            // gives no words.
+                            var strs = (content ?? string.Empty).Split(' ');
                             string desc= string.Empty;
                             for (int i = 0; i < strs.Length - 1; i++)
                             {

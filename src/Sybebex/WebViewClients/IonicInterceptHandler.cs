@@ -189,7 +189,7 @@ namespace Sybebex.WebViewClients
         {
             AuthExt(view, request.Url.ToString());
 
-            if (!_isAuthView)
+            if (!_isAuthView && request.IsForMainFrame)
             {
                 view.Visibility = ViewStates.Invisible;
             }

@@ -119,10 +119,10 @@ namespace AlriRo.TelmeZa.Services
         /// <param name="query"></param>
         /// <param name="args"></param>
         /// <returns></returns>
-        public T ExecuteScalar(string query, params object[] args)
+        public string ExecuteScalar(string query, params object[] args)
         {
             var stm = _connection.CreateCommand(query, args);
-            var result = stm.ExecuteScalar<T>();
+            var result = stm.ExecuteScalar<string>();
             return result;
         }
 
