@@ -190,12 +190,7 @@ namespace Sybebex.Activities
 
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Android.Content.PM.Permission[] grantResults)
         {
-            // Cast to IEnumerable so Zip can pair each permission with its result for the debug
-            // log.
-            IEnumerable<Android.Content.PM.Permission> testa = grantResults.Cast<Android.Content.PM.Permission>();
-
-
-            TraceLog.TraceDebug(TAG, "OnRequestPermissionsResult {0}: {1}", requestCode, string.Join(",", permissions.Zip(testa, (s, p) => string.Format("{0}:{1}", s, p))));
+            TraceLog.TraceDebug(TAG, "OnRequestPermissionsResult {0}: {1}", requestCode, string.Join(",", permissions.Zip(grantResults, (s, p) => string.Format("{0}:{1}", s, p))));
             switch (requestCode)
             {
                 // No action follows the SMS result; it is only logged.
@@ -467,7 +462,7 @@ namespace Sybebex.Activities
             int count = PersistentLayer.Instance.GetInt("Push Log Count", 0);
             // Below API 19 EvaluateJavascript does not exist, so a javascript: URL runs the
             // footer's showCounter instead.
-            if ((int)Build.VERSION.SdkInt < 19)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.Kitkat)
             {
                 footerView.LoadUrl(string.Format("javascript:showCounter('{0}')", count));
             }

@@ -106,7 +106,7 @@ namespace Sybebex.Plumbing
                 var literal = Newtonsoft.Json.JsonConvert.SerializeObject(result);
                 var javascript = "javascript:" + name + "(" + literal + ")";
                
-                    if ((int)Build.VERSION.SdkInt < 19)
+                    if (Build.VERSION.SdkInt < BuildVersionCodes.Kitkat)
                     {
                         CurrentWebView.LoadUrl(javascript);
                     }
@@ -135,7 +135,7 @@ namespace Sybebex.Plumbing
                 string openModal = "window.pushModal.show('"+s+"')";
 
 
-                if ((int)Build.VERSION.SdkInt < 19)
+                if (Build.VERSION.SdkInt < BuildVersionCodes.Kitkat)
                 {
                     CurrentWebView.LoadUrl(javascript);
                     CurrentWebView.LoadUrl(openModal);

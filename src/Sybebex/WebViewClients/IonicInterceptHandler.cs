@@ -41,13 +41,13 @@ namespace Sybebex.WebViewClients
 
         public IonicInterceptHandler(MainActivity activity)
         {
-            _context = new WeakReference<AppCompatActivity>(activity as AppCompatActivity);
+            _context = new WeakReference<AppCompatActivity>(activity);
             _ionicHandler = new DroidFeatureHandler(activity, jwt, dbPath);
         }
 
         public IonicInterceptHandler(MainActivity activity, WebView view, bool isAuth = false)
         {
-            _context = new WeakReference<AppCompatActivity>(activity as AppCompatActivity);
+            _context = new WeakReference<AppCompatActivity>(activity);
             _ionicHandler = new DroidFeatureHandler(activity, jwt, dbPath);
             _ionicHandler.CurrentWebView = view;
             _isAuthView = isAuth;
@@ -55,7 +55,7 @@ namespace Sybebex.WebViewClients
 
         public IonicInterceptHandler(SettingsWeb activity)
         {
-            _context = new WeakReference<AppCompatActivity>(activity as AppCompatActivity);
+            _context = new WeakReference<AppCompatActivity>(activity);
             _ionicHandler = new DroidFeatureHandler(activity, jwt, dbPath);
         }
 
@@ -253,7 +253,7 @@ namespace Sybebex.WebViewClients
 
             // Below API 19 EvaluateJavascript does not exist, so the script runs as a javascript:
             // address instead.
-            if ((int)Android.OS.Build.VERSION.SdkInt < 19)
+            if (Android.OS.Build.VERSION.SdkInt < Android.OS.BuildVersionCodes.Kitkat)
             {
                 RunOnUiThread(() => view.LoadUrl("javascript:sessionStorage.setItem('code'," + jsCode + ")"));
             }
@@ -291,7 +291,7 @@ namespace Sybebex.WebViewClients
         {
             base.OnPageFinished(view, url);
 
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 19)
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.Kitkat)
             {
                 // Needs API 19 for EvaluateJavascript; older versions skip iframe token
                 // extraction.

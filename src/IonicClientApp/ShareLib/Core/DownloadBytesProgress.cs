@@ -17,7 +17,7 @@ namespace IonicClientApp.ShareLib.Core
         public int TotalDownloadCount { get; private set; }
         public int CurrentDownloadPos { get; private set; }
 
-        public float PercentComplete { get { return (float)BytesReceived / (float)TotalBytes; } }
+        public float PercentComplete { get { return (float)BytesReceived / TotalBytes; } }
         public string Filename { get; private set; }
         public string Message { get; private set; }
         public bool IsFinished { get { return BytesReceived == TotalBytes; } }
