@@ -80,7 +80,7 @@ namespace AlriRo
             trackedStr = "";
             if (TrackedObjects != null)
                 foreach (var obj in TrackedObjects)
-                    trackedStr += obj != null ? $" {"value"}:{obj} ({obj.GetType().Name})" : " value:null";
+                    trackedStr += obj != null ? $" value:{obj} ({obj.GetType().Name})" : " value:null";
 
 
             if (string.IsNullOrWhiteSpace(Description))

@@ -118,7 +118,6 @@ namespace AlriRo.TelmeZa
                     model.Add(row);
                     for (int i = 0; i < resultColumnCount; i++)
                     {
-                        var type = SQLite3.ColumnType(stmt, i);
                         var columnName = SQLite3.ColumnName(stmt, i);
                         var columnValue = SQLite3.ColumnString(stmt, i);
                         row.Add(columnName, columnValue);

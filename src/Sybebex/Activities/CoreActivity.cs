@@ -113,9 +113,6 @@ namespace Sybebex.Activities
             if (!outside.Exists)
             {
                 V("Live Directory does not exist");
-                var context = Application.Context;
-                var names = Assets.List("baseFiles/Ionic");
-
                 var bundle_Files = GetBundleFiles("baseFiles/Ionic");
                 DirectoryInfo tempDir = new DirectoryInfo(Path.Combine(AppC.core.DataPath, "Ionic"));
                 if (!tempDir.Exists)
@@ -268,8 +265,7 @@ namespace Sybebex.Activities
             if (AppC.tenUtil.CurrentTenant != null)
             {
                 TelmeZaUnitOfWork work = new TelmeZaUnitOfWork();
-                var _tenant = await ANAPI.FetchTenantAsync(AppC.core.CurrentAppInfo.AppId, AppC.tenUtil.CurrentTenant.Id);
-                var tenant = _tenant;
+                var tenant = await ANAPI.FetchTenantAsync(AppC.core.CurrentAppInfo.AppId, AppC.tenUtil.CurrentTenant.Id);
                 if (tenant != null)
                 {
                     tenant.Notify = AppC.tenUtil.CurrentTenant.Notify;

@@ -182,7 +182,6 @@ namespace Sybebex.Plumbing
             }
 
             var newShareLink = "";
-            var tName = string.IsNullOrWhiteSpace(AppC.core.CurrentAppInfo.TenantHeaderAppAlias) ? "Tenant" : AppC.core.CurrentAppInfo.TenantHeaderAppAlias;
             var currentTenant = AppC.tenUtil.CurrentTenant;
 
             if (currentTenant == null)
@@ -304,7 +303,6 @@ namespace Sybebex.Plumbing
             {
                 var uri = Android.Net.Uri.Parse("smsto:");
                 var currentTenant = AppC.tenUtil.CurrentTenant;
-                var tName = string.IsNullOrWhiteSpace(AppC.core.CurrentAppInfo.TenantHeaderAppAlias) ? "Tenant" : AppC.core.CurrentAppInfo.TenantHeaderAppAlias;
                 string shareMessage = string.Empty;
 
                 if (currentTenant != null)
@@ -366,30 +364,21 @@ namespace Sybebex.Plumbing
 
             if (value.StartsWith("native:"))
             {
-                var uri2 = FooterNativeUri.Parse(value);
-                var parts2 = uri2.Action.Split(':');
-                var action2 = parts2[0];
-
-                if (parts2.Length > 1)
-                {
-                    action2 = parts2[1];
-                }
-
-                var id2 = value.Substring(value.IndexOf('/')+1);
+                var nativeUri = FooterNativeUri.Parse(value);
 
                 if (!PersistentLayer.Instance.GetBool("flip", false))
                 {
-                    var intentWeb2 = new Intent(Application.Context, typeof(ASideWeb));
-                    intentWeb2.PutExtra("url", uri2.Data);
-                    intentWeb2.SetFlags(ActivityFlags.NewTask);
-                    Application.Context.StartActivity(intentWeb2);
+                    var intentWeb = new Intent(Application.Context, typeof(ASideWeb));
+                    intentWeb.PutExtra("url", nativeUri.Data);
+                    intentWeb.SetFlags(ActivityFlags.NewTask);
+                    Application.Context.StartActivity(intentWeb);
                 }
                 else
                 {
-                    var intentWeb2 = new Intent(Application.Context, typeof(BSideWeb));
-                    intentWeb2.PutExtra("url", uri2.Data);
-                    intentWeb2.SetFlags(ActivityFlags.NewTask);
-                    Application.Context.StartActivity(intentWeb2);
+                    var intentWeb = new Intent(Application.Context, typeof(BSideWeb));
+                    intentWeb.PutExtra("url", nativeUri.Data);
+                    intentWeb.SetFlags(ActivityFlags.NewTask);
+                    Application.Context.StartActivity(intentWeb);
                 }
 
                 return;

@@ -153,9 +153,6 @@ namespace Sybebex.WebViewClients
                                 Android.Net.Uri sms_uri = Android.Net.Uri.Parse("smsto:");
                                 var siteName = Activity.getAppName();
                                 string smstext = "";
-                                // nameAlias is worked out but is not part of the message text.
-                                var nameAlias = string.IsNullOrWhiteSpace(AppC.core.CurrentAppInfo.TenantHeaderAppAlias) ?
-                                "Tenant" : AppC.core.CurrentAppInfo.TenantHeaderAppAlias;
                                 var tenant = AppC.tenUtil.CurrentTenant;
 
                                 if (tenant != null)
@@ -201,8 +198,6 @@ namespace Sybebex.WebViewClients
                             string share_text = "";
    
 
-                            var nameAlias2 = string.IsNullOrWhiteSpace(AppC.core.CurrentAppInfo.TenantHeaderAppAlias) ?
-                                     "Tenant" : AppC.core.CurrentAppInfo.TenantHeaderAppAlias;
                             var tenant2 = AppC.tenUtil.CurrentTenant;
                             if (tenant2 != null)
                             {
@@ -321,10 +316,9 @@ namespace Sybebex.WebViewClients
                             {
                                 AppC.Analytics.SendEvent("Footer", "Home");
                                 // With tenant pages on, home just closes this activity to go back
-                                // to the screen beneath; urlToLoad is not used.
+                                // to the screen beneath.
                                 if (AppC.core.CurrentAppInfo.EnableTenantIonic)
                                 {
-                                    string urlToLoad = "file://" + ionicPath + "/zalvemex/live" + "/index.html#/Tenant";
                                     Activity.Finish();
                                 }
                                 else
@@ -344,18 +338,11 @@ namespace Sybebex.WebViewClients
                         default:
                             // Unmatched actions such as "x:y" open the native data in the main
                             // view; Split always gives at least one element, so the else branch
-                            // never runs and path is not used.
+                            // never runs.
                             var actions = nativeUri.Action.Split(':');
-                            var path = "";
                             if (actions.Length > 0)
                             {
-                                for (var i = 1; i < actions.Length; i++)
-                                {
-                                    path += actions[i];
-                                }
-
-                                var fullStr = nativeUri.Data;
-                                Activity.LoadUrl(fullStr);
+                                Activity.LoadUrl(nativeUri.Data);
                             }
                             else
                             {

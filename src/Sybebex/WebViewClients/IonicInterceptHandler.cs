@@ -309,8 +309,6 @@ namespace Sybebex.WebViewClients
 
         public override WebResourceResponse ShouldInterceptRequest(WebView view, string url)
         {
-            var cookieString = "";
-
             return base.ShouldInterceptRequest(view, url);
         }
 

@@ -75,7 +75,7 @@ namespace GaldaLin.TouchApp.Viewer.Ionic
                 var noError = false;
                 foreach (var file in updatables)
                 {
-                    this._currentDownloadCount = ++this._currentDownloadCount;
+                    ++this._currentDownloadCount;
                     var saveLocation = new DirectoryInfo(Deslash(_tempFolder + file.LocalPath));
                     var liveTarget = Path.Combine(Deslash(_liveFolder + file.LocalPath), Path.GetFileName(file.FileName));
                     if (!IsWithinFolder(_tempFolder, Path.Combine(saveLocation.FullName, file.FileName ?? string.Empty))
