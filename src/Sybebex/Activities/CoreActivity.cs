@@ -377,7 +377,7 @@ namespace Sybebex.Activities
                 if (currT == null)
                 {
                     AppC.Analytics.SetCustomDimension((int)CustomDimensionFlags.View, "Corporate View");
-                    ek();
+                    LoadSplashAndCheckForUpdates();
                     return;
                 }
                 TraceLog.Verbose(TAG, $"Current tenant Id {currT.Id}");
@@ -393,13 +393,13 @@ namespace Sybebex.Activities
                         AppC.tenUtil.UnsubscribeTenant(ct);
                         PersistentLayer.Instance.Edit().RemoveKey("current tenant").Commit();
                     }
-                    ek();
+                    LoadSplashAndCheckForUpdates();
                     return;
                 }
                 else if (currT.Id == t.Id)
                 {
                     AppC.Analytics.SetCustomDimension((int)CustomDimensionFlags.View, "Customer View");
-                    ek();
+                    LoadSplashAndCheckForUpdates();
                     return;
                 }
 
@@ -424,11 +424,11 @@ namespace Sybebex.Activities
             }
             _tasks.Add(Push.FcmAzure.RegisterAzureAsync(this, AppC.tenUtil.NotifyList()));
             AddFavorite(tenantID.ToString());
-            ek();
+            LoadSplashAndCheckForUpdates();
         }
 
 
-        void ek()
+        void LoadSplashAndCheckForUpdates()
         {
             _tasks.Add(LoadSplash());
             _tasks.Add(checkForUpdates(false));

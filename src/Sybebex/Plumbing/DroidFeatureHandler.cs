@@ -576,16 +576,16 @@ namespace Sybebex.Plumbing
                         SharpCallback(request.Callback, "file://" + externalStore + "/zalvemex/live/index.html#/MasterDashboard");
                         break;
                     case "gotoionic":
-                        var intentRemove = PersistentLayer.Instance.Edit();
-                        intentRemove.RemoveKey("authprocess");
-                        intentRemove.Commit();
+                        var authRemoval = PersistentLayer.Instance.Edit();
+                        authRemoval.RemoveKey("authprocess");
+                        authRemoval.Commit();
                         Main.PassValueToMain(request.Data);
                         break;
                     case "persistadd":
                         var splitter = request.Data.Split(new[] { '|' }, 2);
-                        var intent = PersistentLayer.Instance.Edit();
-                        intent.PutString($"an-{splitter[0]}", splitter[1]);
-                        intent.Commit();
+                        var addition = PersistentLayer.Instance.Edit();
+                        addition.PutString($"an-{splitter[0]}", splitter[1]);
+                        addition.Commit();
                         break;
                     case "persistget":
                         var text = AlriRo.PeristentLayer.PersistentLayer.Instance.GetString($"an-{request.Data}", null);

@@ -274,15 +274,15 @@ namespace Sybebex.WebViewClients
                                 Android.Net.Uri built = Android.Net.Uri.Parse(nativeUri.Data);
                                 // The text after '#' minus its first character is used as the
                                 // analytics event name, e.g. "/index.html#/Orders" gives "Orders".
-                                var url2 = built.ToString().Split('#');
+                                var urlParts = built.ToString().Split('#');
                                 string data = "";
-                                if (url2.Length > 1)
+                                if (urlParts.Length > 1)
                                 {
-                                    data = url2[1].Substring(1);
+                                    data = urlParts[1].Substring(1);
                                 }
                                 else
                                 {
-                                    data = url2[0].Substring(1);
+                                    data = urlParts[0].Substring(1);
                                 }
                                 // The native data is appended as a path under zalvemex/live, so it
                                 // must begin with '/'.
