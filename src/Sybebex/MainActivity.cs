@@ -369,7 +369,7 @@ namespace Sybebex
 		/// </summary>
 		public void PassValueToMain(string data)
 		{
-			progressBar.Visibility = ViewStates.Gone; // RECENT add
+			progressBar.Visibility = ViewStates.Gone;
 
 			// Cookies are cleared through the sub-view's handler before the view is destroyed.
 			subHandler.ClearCookies();

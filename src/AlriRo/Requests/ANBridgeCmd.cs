@@ -30,7 +30,7 @@ namespace AlriRo.Requests
         public const string ACTION_EXTERNALBROWSER = "externalbrowser";
         public const string ACTION_SETTINGS = "settings";
 
-        //SSO - New
+        //SSO
         public const string ACTION_EXTERNALAUTH = "externalauth";
 
         //Camera

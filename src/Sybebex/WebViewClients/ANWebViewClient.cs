@@ -8,11 +8,6 @@ using AlriRo.PeristentLayer;
 
 namespace Sybebex.WebViewClients
 {
-    /// <summary>
-    /// 1. Extend WebViewClient.
-    /// 2. Override any methods you wish to tap into e.g. OverrideUrlLoading
-    /// 3. Save any important state.
-    /// </summary>
     class ANWebViewClient :  WebViewClient
     {
         /// <summary>
